@@ -1,0 +1,17 @@
+namespace melnolia.common.router.miura.message
+{
+    public class Abort : Command
+    {
+
+        private static byte CLASS = 0xD0;
+        private static byte INSTRUCTION = 0xFF;
+        private static byte P1 = 0x00;
+        private static byte P2 = 0x00;
+
+
+        public Abort()
+            : base(new byte[] { CLASS, INSTRUCTION, P1, P2 }, new byte[0], false)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace melnolia.common.router.miura.message
+{
+    public class Beep : Command
+    {
+
+        private static byte CLASS = 0xD2;
+        private static byte INSTRUCTION = 0xA1;
+        private static byte P1 = 0x01;
+        private static byte P2 = 0x00;
+    }
+}

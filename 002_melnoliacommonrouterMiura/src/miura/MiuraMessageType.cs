@@ -1,0 +1,5 @@
+namespace melnolia.common.router.miura
+{
+  public enum MiuraMessageType
+  { Command, Response, Unsolicited, MultipacketResponse }
+}

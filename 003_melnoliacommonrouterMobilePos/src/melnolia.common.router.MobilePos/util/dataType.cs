@@ -1,0 +1,5 @@
+namespace melnolia.common.router.util {
+	public enum DataType {
+		Unknown, BIN, SystemLog, Debug
+	}
+}
