@@ -8,7 +8,6 @@ using System.Diagnostics;
 
 
 using melnolia.common.router.util;
-using melnolia.common.router.device;
 
 using melnolia.common.router.miura.util;
 using melnolia.common.router.miura;
@@ -385,7 +384,7 @@ namespace melnolia.common.router.miura.api
                             this.jsonProperties = MessageUtil.mergeProperties(this.jsonProperties, emvXmlData);
                         }
 
-                        String resolvedCardServiceCode = MobilePosUtil.getServiceCode(MessageUtil.getProperty(emvXmlData, ParameterKey.PAN, null), callback.callBackFileData(DataType.BIN_RANGE));
+                        String resolvedCardServiceCode = MobilePosUtil.getServiceCode(MessageUtil.getProperty<string>(emvXmlData, ParameterKey.PAN, null), callback.callBackFileData(DataType.BIN_RANGE));
 
                         if (resolvedCardServiceCode != null)
                         {

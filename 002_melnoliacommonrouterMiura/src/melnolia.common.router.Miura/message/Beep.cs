@@ -7,5 +7,10 @@ namespace melnolia.common.router.miura.message
         private static byte INSTRUCTION = 0xA1;
         private static byte P1 = 0x01;
         private static byte P2 = 0x00;
+
+        public Beep()
+            : base(new byte[] { CLASS, INSTRUCTION, P1, P2 }, new byte[0], false)
+        {
+        }
     }
 }

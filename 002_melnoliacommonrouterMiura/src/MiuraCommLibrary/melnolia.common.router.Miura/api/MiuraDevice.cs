@@ -2292,7 +2292,7 @@ namespace melnolia.common.router.miura.api
                 // Overwrite the default account type with the card type if it can be derived from the bank response.
                 // Credit Card - Visa, Mastercard, 305-Diners, 34/37-Amex
 
-                if (!cardType.Equals(CardType.Undefined.ToString()))
+                if (!cardType.Equals(CardType.Unknown.ToString()))
                 {
                     accountType = cardType + " - " + accountType;
                 }
@@ -2615,7 +2615,7 @@ namespace melnolia.common.router.miura.api
             // Overwrite the default account type with the card type if it can be derived from the bank response.
             // Credit Card - Visa, Mastercard, 305-Diners, 34/37-Amex
 
-            if (!cardType.Equals(CardType.Undefined.ToString()))
+            if (!cardType.Equals(CardType.Unknown.ToString()))
             {
                 accountType = cardType + " - " + accountType;
             }
