@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 namespace LANREVO
 {
     [Serializable]
-    public class SdhRate
+    public partial class SdhRate
     {
         bool mIsPackage = false;
         int mRateNameID = -1;

@@ -18,7 +18,7 @@ using System.Web.Services.Protocols;
 
 namespace LANREVO
 {
-    public class SdlDB
+    public partial class SdlDB
     {       
         public enum IntegratorID
         { eRes = 1, Lordalia = 2, In1Solutions = 3 }
@@ -180,8 +180,8 @@ namespace LANREVO
             String pDBName = "";
             String tLine = "";
 
-            string pASSId = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(
-                        typeof(SdlDB)).CodeBase) + @"\SemperCRS.config";
+            string pASSId = Path.Combine(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetAssembly(
+                        typeof(SdlDB)).CodeBase).LocalPath), "SemperCRS.config");
 
             pASSId = pASSId.Replace(@"file:\", "");
 
