@@ -37,7 +37,7 @@ namespace Banking
         private melnolia.common.router.miura.api.MiuraDriver mMiuraDriver = null;
         private bool mCloseOnCompleted = false;
         private int mVenueID = -1;
-        private ServiceReference1.BankClient mBankClient = null;
+        private LANREVO.BankClient mBankClient = null;
         private System.Random randomText = new Random();
         private System.Random randomNumber = new Random();
 
@@ -177,7 +177,7 @@ namespace Banking
                         Environment.ExitCode = 1;
                         addText("Transaction Processed Successfully - R " + amount.ToString("0.00"));
 
-                        ServiceReference1.BankTransaction pBankTransaction = new ServiceReference1.BankTransaction();
+                        LANREVO.BankTransaction pBankTransaction = new LANREVO.BankTransaction();
 
                         pBankTransaction.Amount = amount;
                         pBankTransaction.ClientID = mVenueID;

@@ -1,3 +1,6 @@
+// BankClient and BankTransaction are LANREVO's own.
+using LANREVO;
+
 namespace Banking.ServiceReference1 {
     
     
@@ -164,5 +167,29 @@ namespace Banking.ServiceReference1 {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IBankService/LoadClientDetails", ReplyAction="http://tempuri.org/IBankService/LoadClientDetailsResponse")]
         BankClient LoadClientDetails(int pVenueID);
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class BankServiceClient : System.ServiceModel.ClientBase<Banking.ServiceReference1.IBankService>, Banking.ServiceReference1.IBankService {
+        
+        public BankServiceClient() {
+        }
+        
+        public bool DoTransaction(out Banking.ServiceReference1.HttpStatusCode httpStatusCode, out string jsonResponse, string pUserGroup, string request) {
+            return base.Channel.DoTransaction(out httpStatusCode, out jsonResponse, pUserGroup, request);
+        }
+        
+        public bool AddTransaction(BankTransaction pTran, string pMerchant) {
+            return base.Channel.AddTransaction(pTran, pMerchant);
+        }
+        
+        public bool GetInputStream(out Banking.ServiceReference1.HttpStatusCode httpStatusCode, out string jsonResponse, string pUserGroup) {
+            return base.Channel.GetInputStream(out httpStatusCode, out jsonResponse, pUserGroup);
+        }
+        
+        public BankClient LoadClientDetails(int pVenueID) {
+            return base.Channel.LoadClientDetails(pVenueID);
+        }
     }
 }

@@ -1,0 +1,185 @@
+// Tests for stubs/BankService (the bank web service's stand-in), run as a child process and called through the WCF
+// client the Banking program uses (ServiceReference1.BankServiceClient, configured by Banking.exe.config), against the
+// databases that stubs/setup.sh makes.
+using System;
+using System.Data.Common;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Banking.ServiceReference1;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Npgsql;
+using Xunit;
+using Sale = Banking.TransactionRequest<string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string>;
+using VoidTran = Banking.VoidRequestTransaction<string, string, string, string, string>;
+
+namespace Tests.BankService
+{
+    // The BankService program, started for these tests; and an AppDomain set up like the Banking program (its config file).
+    public class BankServiceProcess : IDisposable
+    {
+        public readonly string Exe;
+        public readonly BankingSide Banking;
+        private Process mProcess;
+        private AppDomain mDomain;
+
+        public BankServiceProcess()
+        {
+            string pBin = AppDomain.CurrentDomain.BaseDirectory;
+            string pConfiguration = new DirectoryInfo(pBin).Parent.Name;
+            Exe = Path.GetFullPath(Path.Combine(pBin, "..", "..", "..", "..", "stubs", "BankService", "bin", pConfiguration, "net48", "BankService.exe"));
+
+            ProcessStartInfo pStart = new ProcessStartInfo("mono", "\"" + Exe + "\"");
+            pStart.UseShellExecute = false;
+            pStart.RedirectStandardOutput = true;
+            pStart.WorkingDirectory = Path.GetDirectoryName(Exe);
+            mProcess = Process.Start(pStart);
+            ManualResetEvent pReady = new ManualResetEvent(false);
+            mProcess.OutputDataReceived += (s, e) => { if (e.Data == null || e.Data.Contains("BankService listening") || e.Data.Contains("Could not start")) pReady.Set(); };
+            mProcess.BeginOutputReadLine();
+            pReady.WaitOne(60000);  // "Could not start" when one runs already: the tests talk to that one
+
+            AppDomainSetup pSetup = new AppDomainSetup();
+            pSetup.ApplicationBase = pBin;
+            pSetup.ConfigurationFile = Path.Combine(pBin, "Banking.exe.config");
+            mDomain = AppDomain.CreateDomain("Banking", null, pSetup);
+            Banking = (BankingSide)mDomain.CreateInstanceAndUnwrap(typeof(BankingSide).Assembly.FullName, typeof(BankingSide).FullName);
+        }
+
+        public void Dispose()
+        {
+            AppDomain.Unload(mDomain);
+            if (!mProcess.HasExited) mProcess.Kill();
+        }
+    }
+
+    // The calls BankControl makes, on its side of the wire.
+    public class BankingSide : MarshalByRefObject
+    {
+        public string[] LoadClientDetails(int pVenueID)
+        {
+            BankServiceClient pClient = new BankServiceClient();
+            LANREVO.BankClient b = pClient.LoadClientDetails(pVenueID);
+            pClient.Close();
+            return new string[] { b.Name, b.ApplicationID, b.UserGroup, b.SMS.ToString() };
+        }
+
+        public bool AddTransaction(int pClientID, decimal pAmount, string pReference, string pCell, string pMerchant)
+        {
+            LANREVO.BankTransaction pTran = new LANREVO.BankTransaction();
+            pTran.ClientID = pClientID; pTran.Amount = pAmount; pTran.Reference = pReference; pTran.HolderCell = pCell;
+            pTran.HolderEmail = ""; pTran.CardNumber = "476173******0119";
+            BankServiceClient pClient = new BankServiceClient();
+            bool ret = pClient.AddTransaction(pTran, pMerchant);
+            pClient.Close();
+            return ret;
+        }
+
+        public string DoTransaction(string pUserGroup, string pRequest, out HttpStatusCode pStatus)
+        {
+            string pJson;
+            BankServiceClient pClient = new BankServiceClient();
+            pClient.DoTransaction(out pStatus, out pJson, pUserGroup, pRequest);
+            pClient.Close();
+            return pJson;
+        }
+    }
+
+    public class BankServiceTests : IClassFixture<BankServiceProcess>
+    {
+        private readonly BankServiceProcess mService;
+        private readonly int mVenueID = new Random().Next(900000, 999999);
+        private readonly string mAppID = "APP" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public BankServiceTests(BankServiceProcess pService)
+        {
+            mService = pService;
+        }
+
+        // The merchant, in LANREVO's Clients table (LordaliaWebHD, reached as LANREVO reaches it).
+        private void WriteMerchant()
+        {
+            DbConnectionStringBuilder pSql = new DbConnectionStringBuilder();
+            pSql.ConnectionString = LANREVO.SdlDB.SHDConnection.ConnectionString;
+            NpgsqlConnectionStringBuilder pPg = new NpgsqlConnectionStringBuilder();
+            pPg.Host = ((string)pSql["Data Source"]).Split('\\', ',')[0];
+            pPg.Database = (string)pSql["Initial Catalog"];
+            pPg.Username = (string)pSql["User ID"];
+            pPg.Password = (string)pSql["Password"];
+            using (NpgsqlConnection c = new NpgsqlConnection(pPg.ConnectionString))
+            {
+                c.Open();
+                NpgsqlCommand cmd = new NpgsqlCommand("DELETE FROM Clients WHERE ClientID = @id; INSERT INTO Clients (ClientID, Name, ApplicationID, "
+                    + "LiteApplicationID, InvoiceText, InvoiceLogoURL, BankingUserGroup, BankingSMS) VALUES (@id, @name, @app, '', 'Thank you', '', @group, @sms)", c);
+                cmd.Parameters.AddWithValue("id", mVenueID);
+                cmd.Parameters.AddWithValue("name", "Test Merchant " + mVenueID);
+                cmd.Parameters.AddWithValue("app", mAppID);
+                cmd.Parameters.AddWithValue("group", "UG" + mVenueID);
+                cmd.Parameters.AddWithValue("sms", (short)1);  // BankingSMS: a bit column, smallint here
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void LoadClientDetails_AnswersTheMerchantInClients()
+        {
+            WriteMerchant();
+            string[] m = mService.Banking.LoadClientDetails(mVenueID);
+            Assert.Equal(new string[] { "Test Merchant " + mVenueID, mAppID, "UG" + mVenueID, "True" }, m);
+        }
+
+        [Fact]
+        public void AddTransaction_StoresThePayment_AndTextsTheReceipt()
+        {
+            string pReference = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            string pCell = "082" + new Random().Next(1000000, 9999999);
+            WriteMerchant();
+
+            Assert.True(mService.Banking.AddTransaction(mVenueID, 123.45m, pReference, pCell, "Test Merchant " + mVenueID));
+
+            var pFound = LANREVO.Banking.Search(mVenueID, 0, pReference, "", "", "", "", DateTime.Today, DateTime.Today.AddDays(1));
+            Assert.Single(pFound);
+            Assert.Equal(123.45m, pFound[0].Amount);
+            Assert.Equal(pCell, pFound[0].HolderCell);
+            string pLog = File.ReadAllText(Path.Combine(Path.GetDirectoryName(mService.Exe), "BankService.log"));
+            Assert.Contains("to " + pCell + ": Merchant Receipt - Test Merchant " + mVenueID, pLog);
+        }
+
+        [Fact]
+        public void DoTransaction_ApprovesACompleteRequest_VoidsIt_AndDeclinesAnExpiredCard()
+        {
+            HttpStatusCode pStatus;
+            string pReference = "AB1CD2EF3";
+            string pGood = DateTime.Today.AddYears(2).ToString("MMyy"), pExpired = DateTime.Today.AddMonths(-1).ToString("MMyy");
+
+            JObject a = JObject.Parse(mService.Banking.DoTransaction("UG" + mVenueID, SaleRequest(pReference, "1250", pGood), out pStatus));
+            Assert.Equal(HttpStatusCode.OK, pStatus);
+            Assert.Equal("0", (string)a["Result"]["Status"]);
+            Assert.Equal(pReference, (string)a["Transaction"]["MerchantReference"]);
+            Assert.Equal("R 12.50", (string)a["Transaction"]["DisplayAmount"]);
+            Assert.Matches("^[0-9]{6}$", (string)a["Transaction"]["AuthorisationCode"]);
+            string pIndex = (string)a["Transaction"]["TransactionIndex"];
+
+            string pVoid = JsonConvert.SerializeObject(new global::Banking.GatewayRequest<string, string, string, string, string, VoidTran>(
+                "2.0", "cert", "Enterprise", "mPress", "Request", new VoidTran(mAppID, "Credit", "Live", pReference, pIndex)));
+            JObject v = JObject.Parse(mService.Banking.DoTransaction("UG" + mVenueID, pVoid, out pStatus));
+            Assert.Equal("0", (string)v["Result"]["Status"]);
+            Assert.Equal(pIndex, (string)v["Transaction"]["TransactionIndex"]);
+
+            JObject d = JObject.Parse(mService.Banking.DoTransaction("UG" + mVenueID, SaleRequest(pReference, "1250", pExpired), out pStatus));
+            Assert.NotEqual("0", (string)d["Result"]["Status"]);
+            Assert.Equal("54", (string)d["Result"]["Code"]);
+            Assert.Contains("Expired", (string)d["Result"]["Description"]);
+        }
+
+        // As BankControl.BuildGatewayTransactionRequest writes it, for a swiped card.
+        private string SaleRequest(string pReference, string pCents, string pExpiry)
+        {
+            return JsonConvert.SerializeObject(new global::Banking.GatewayRequest<string, string, string, string, string, Sale>(
+                "2.0", "cert", "Enterprise", "mPress", "Request",
+                new Sale(mAppID, "Debit", "Live", pReference, "Miura", "M010-0000001", null, null, null, null, null, null, null, null, null, null,
+                    null, null, null, null, "ZAR", null, "FFFF9876543210E00001", "9A3F1C2B7D", null, pCents, "0", pExpiry, null)));
+        }
+    }
+}
