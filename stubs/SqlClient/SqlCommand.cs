@@ -137,6 +137,8 @@ namespace System.Data.SqlClient
                 case SqlDbType.Image: t = NpgsqlDbType.Bytea; clr = typeof(byte[]); break;
                 default: t = NpgsqlDbType.Text; clr = typeof(string); break;
             }
+            // A text parameter holding no text (an id, or NULL for one) takes the column's type in SQL Server: sent untyped, it does here too.
+            if (clr == typeof(string) && !(Value is string)) t = NpgsqlDbType.Unknown;
             object v = Value;
             if (v == null || v is DBNull) v = DBNull.Value;
             else if (v.GetType() != clr)

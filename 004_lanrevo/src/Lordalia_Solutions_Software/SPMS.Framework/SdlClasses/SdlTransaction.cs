@@ -1330,11 +1330,11 @@ namespace LANREVO
 						{
 							if (rv.mProductID > 0 && rv.mIsActive && rv.mIsPackage)
 							{
-								int qty = rv.mQuantity[res.DateArrival.Day]==0 ? (res.DateDeparture - res.DateArrival).Days : rv.mQuantity[res.DateArrival.Day];
+								int qty = rv.mQuantity[res.DateArrival.Day - 1]==0 ? (res.DateDeparture - res.DateArrival).Days : rv.mQuantity[res.DateArrival.Day - 1];
 
 								if (rv.mRateType == (int)SdhRate.PackagesRateType.PerUnit)
 								{
-									decimal price = rv.mUnit[res.DateArrival.Day];
+									decimal price = rv.mUnit[res.DateArrival.Day - 1];
 									string str = "";
 									tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, str, qty, price, rv.mProductID);
 								}
@@ -1342,7 +1342,7 @@ namespace LANREVO
 								{
 									if (res.Adults > 0)
 									{
-										decimal price = rv.mAdultpp[res.DateArrival.Day];
+										decimal price = rv.mAdultpp[res.DateArrival.Day - 1];
 										qty = qty * res.Adults;
 										string desc = " - per Adult";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1350,7 +1350,7 @@ namespace LANREVO
 
 									if (res.Child1 > 0)
 									{
-										decimal price = rv.mChild1pp[res.DateArrival.Day];
+										decimal price = rv.mChild1pp[res.DateArrival.Day - 1];
 										qty = qty * res.Child1;
 										string desc = " - per child";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1358,7 +1358,7 @@ namespace LANREVO
 
 									if (res.Child2 > 0)
 									{
-										decimal price = rv.mChild2pp[res.DateArrival.Day];
+										decimal price = rv.mChild2pp[res.DateArrival.Day - 1];
 										qty = qty * res.Child2;
 										string desc = " - per child";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1366,7 +1366,7 @@ namespace LANREVO
 
 									if (res.Child3 > 0)
 									{
-										decimal price = rv.mChild3pp[res.DateArrival.Day];
+										decimal price = rv.mChild3pp[res.DateArrival.Day - 1];
 										qty = qty * res.Child3;
 										string desc = " - per child";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1813,11 +1813,11 @@ namespace LANREVO
 						{
 							if (rv.mProductID > 0 && rv.mIsActive && rv.mIsPackage)
 							{
-								int qty = rv.mQuantity[res.DateArrival.Day]==0 ? (res.DateDeparture - res.DateArrival).Days : rv.mQuantity[res.DateArrival.Day];
+								int qty = rv.mQuantity[res.DateArrival.Day - 1]==0 ? (res.DateDeparture - res.DateArrival).Days : rv.mQuantity[res.DateArrival.Day - 1];
 
 								if (rv.mRateType == (int)SdhRate.PackagesRateType.PerUnit)
 								{
-									decimal price = rv.mUnit[res.DateArrival.Day];
+									decimal price = rv.mUnit[res.DateArrival.Day - 1];
 									string str = "";
 									tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, str, qty, price, rv.mProductID);
 									rateTrans.Add(tran);
@@ -1826,7 +1826,7 @@ namespace LANREVO
 								{
 									if (res.Adults > 0)
 									{
-										decimal price = rv.mAdultpp[res.DateArrival.Day];
+										decimal price = rv.mAdultpp[res.DateArrival.Day - 1];
 										qty = qty * res.Adults;
 										string desc = " - per Adult";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1835,7 +1835,7 @@ namespace LANREVO
 
 									if (res.Child1 > 0)
 									{
-										decimal price = rv.mChild1pp[res.DateArrival.Day];
+										decimal price = rv.mChild1pp[res.DateArrival.Day - 1];
 										qty = qty * res.Child1;
 										string desc = " - per child";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1844,7 +1844,7 @@ namespace LANREVO
 
 									if (res.Child2 > 0)
 									{
-										decimal price = rv.mChild2pp[res.DateArrival.Day];
+										decimal price = rv.mChild2pp[res.DateArrival.Day - 1];
 										qty = qty * res.Child2;
 										string desc = " - per child";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
@@ -1853,7 +1853,7 @@ namespace LANREVO
 
 									if (res.Child3 > 0)
 									{
-										decimal price = rv.mChild3pp[res.DateArrival.Day];
+										decimal price = rv.mChild3pp[res.DateArrival.Day - 1];
 										qty = qty * res.Child3;
 										string desc = " - per child";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);

@@ -2813,6 +2813,7 @@ namespace LANREVO
                             if (lRooms[i].ProductID == cnt)
                             {
                                 lastPID = cnt;
+                                prodID = i;
                                 break;
                             }
                         }
