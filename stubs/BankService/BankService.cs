@@ -79,6 +79,7 @@ namespace BankService
         public bool DoTransaction(out HttpStatusCode httpStatusCode, out string jsonResponse, string pUserGroup, string request)
         {
             bool pWellFormed;
+            System.Threading.Thread.Sleep(1000);  // a real gateway takes a second or so to answer
             jsonResponse = mGateway.Process(request, out pWellFormed);
             httpStatusCode = pWellFormed ? HttpStatusCode.OK : HttpStatusCode.BadRequest;
             Log.Write("DoTransaction for " + pUserGroup + ": " + jsonResponse);

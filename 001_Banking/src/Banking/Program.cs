@@ -19,6 +19,8 @@ namespace Banking
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // Under Mono a WCF call made on the UI thread hangs when its HTTP continuation is posted back to that (waiting) thread.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             Application.Run(new BankForm(pAmount));
         }
     }
