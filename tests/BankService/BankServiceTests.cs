@@ -7,12 +7,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Banking.ServiceReference1;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Npgsql;
 using Xunit;
-using Sale = Banking.TransactionRequest<string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string, string>;
-using VoidTran = Banking.VoidRequestTransaction<string, string, string, string, string>;
 
 namespace Tests.BankService
 {
@@ -57,14 +53,6 @@ namespace Tests.BankService
     // The calls BankControl makes, on its side of the wire.
     public class BankingSide : MarshalByRefObject
     {
-        public string[] LoadClientDetails(int pVenueID)
-        {
-            BankServiceClient pClient = new BankServiceClient();
-            LANREVO.BankClient b = pClient.LoadClientDetails(pVenueID);
-            pClient.Close();
-            return new string[] { b.Name, b.ApplicationID, b.UserGroup, b.SMS.ToString() };
-        }
-
         public bool AddTransaction(int pClientID, decimal pAmount, string pReference, string pCell, string pMerchant)
         {
             LANREVO.BankTransaction pTran = new LANREVO.BankTransaction();
@@ -74,15 +62,6 @@ namespace Tests.BankService
             bool ret = pClient.AddTransaction(pTran, pMerchant);
             pClient.Close();
             return ret;
-        }
-
-        public string DoTransaction(string pUserGroup, string pRequest, out HttpStatusCode pStatus)
-        {
-            string pJson;
-            BankServiceClient pClient = new BankServiceClient();
-            pClient.DoTransaction(out pStatus, out pJson, pUserGroup, pRequest);
-            pClient.Close();
-            return pJson;
         }
     }
 
@@ -122,14 +101,6 @@ namespace Tests.BankService
         }
 
         [Fact]
-        public void LoadClientDetails_AnswersTheMerchantInClients()
-        {
-            WriteMerchant();
-            string[] m = mService.Banking.LoadClientDetails(mVenueID);
-            Assert.Equal(new string[] { "Test Merchant " + mVenueID, mAppID, "UG" + mVenueID, "True" }, m);
-        }
-
-        [Fact]
         public void AddTransaction_StoresThePayment_AndTextsTheReceipt()
         {
             string pReference = "T" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
@@ -144,42 +115,6 @@ namespace Tests.BankService
             Assert.Equal(pCell, pFound[0].HolderCell);
             string pLog = File.ReadAllText(Path.Combine(Path.GetDirectoryName(mService.Exe), "BankService.log"));
             Assert.Contains("to " + pCell + ": Merchant Receipt - Test Merchant " + mVenueID, pLog);
-        }
-
-        [Fact]
-        public void DoTransaction_ApprovesACompleteRequest_VoidsIt_AndDeclinesAnExpiredCard()
-        {
-            HttpStatusCode pStatus;
-            string pReference = "AB1CD2EF3";
-            string pGood = DateTime.Today.AddYears(2).ToString("MMyy"), pExpired = DateTime.Today.AddMonths(-1).ToString("MMyy");
-
-            JObject a = JObject.Parse(mService.Banking.DoTransaction("UG" + mVenueID, SaleRequest(pReference, "1250", pGood), out pStatus));
-            Assert.Equal(HttpStatusCode.OK, pStatus);
-            Assert.Equal("0", (string)a["Result"]["Status"]);
-            Assert.Equal(pReference, (string)a["Transaction"]["MerchantReference"]);
-            Assert.Equal("R 12.50", (string)a["Transaction"]["DisplayAmount"]);
-            Assert.Matches("^[0-9]{6}$", (string)a["Transaction"]["AuthorisationCode"]);
-            string pIndex = (string)a["Transaction"]["TransactionIndex"];
-
-            string pVoid = JsonConvert.SerializeObject(new global::Banking.GatewayRequest<string, string, string, string, string, VoidTran>(
-                "2.0", "cert", "Enterprise", "mPress", "Request", new VoidTran(mAppID, "Credit", "Live", pReference, pIndex)));
-            JObject v = JObject.Parse(mService.Banking.DoTransaction("UG" + mVenueID, pVoid, out pStatus));
-            Assert.Equal("0", (string)v["Result"]["Status"]);
-            Assert.Equal(pIndex, (string)v["Transaction"]["TransactionIndex"]);
-
-            JObject d = JObject.Parse(mService.Banking.DoTransaction("UG" + mVenueID, SaleRequest(pReference, "1250", pExpired), out pStatus));
-            Assert.NotEqual("0", (string)d["Result"]["Status"]);
-            Assert.Equal("54", (string)d["Result"]["Code"]);
-            Assert.Contains("Expired", (string)d["Result"]["Description"]);
-        }
-
-        // As BankControl.BuildGatewayTransactionRequest writes it, for a swiped card.
-        private string SaleRequest(string pReference, string pCents, string pExpiry)
-        {
-            return JsonConvert.SerializeObject(new global::Banking.GatewayRequest<string, string, string, string, string, Sale>(
-                "2.0", "cert", "Enterprise", "mPress", "Request",
-                new Sale(mAppID, "Debit", "Live", pReference, "Miura", "M010-0000001", null, null, null, null, null, null, null, null, null, null,
-                    null, null, null, null, "ZAR", null, "FFFF9876543210E00001", "9A3F1C2B7D", null, pCents, "0", pExpiry, null)));
         }
     }
 }

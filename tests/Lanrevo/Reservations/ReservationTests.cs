@@ -158,8 +158,8 @@ namespace Tests.Lanrevo.Reservations
                 find(0, "", "0821", ""), find(0, "", "", pRooms[1].ProductName) })
             {
                 SdlReservation.SearchResult s = (SdlReservation.SearchResult)Assert.Single(pFound);
-                Assert.Equal(new object[] { r.Row_ReservationID, "Ann", "Smith" + mTag, Arrive },
-                    new object[] { s.Row_ReservationID, s.FirstName, s.LastName, s.DateArrival });
+                Assert.Equal(new object[] { r.Row_ReservationID, "Ann", "Smith" + mTag, Arrive, pRooms[1].ProductName + " - Accommodation" },
+                    new object[] { s.Row_ReservationID, s.FirstName, s.LastName, s.DateArrival, s.ProductTypeName });
             }
             Assert.Empty(find(0, "Jones", "", ""));
             Assert.Equal(r.Row_ReservationID, Assert.Single(SdlReservation.loadAll(Arrive, Arrive.AddDays(1), mVenue, true)).Row_ReservationID);
@@ -185,6 +185,8 @@ namespace Tests.Lanrevo.Reservations
             SdlReservation a = Res(pRoom, "First"), b = Res(pRoom, "Second");
             string pMsg;
             System.Collections.Generic.List<SdlReservation.GroupReserStatus> pGroup;
+            Assert.Equal((int)SdlReservation.StatusChangeAllowed.Allowed, SdlReservation.ChangeReservationStatus(ref a, SdlDB.RSvStatusInHouse, false, out pMsg, out pGroup));
+            // set again on the one in house: it does not count itself
             Assert.Equal((int)SdlReservation.StatusChangeAllowed.Allowed, SdlReservation.ChangeReservationStatus(ref a, SdlDB.RSvStatusInHouse, false, out pMsg, out pGroup));
             Assert.Equal((int)SdlReservation.StatusChangeAllowed.None, SdlReservation.ChangeReservationStatus(ref b, SdlDB.RSvStatusInHouse, false, out pMsg, out pGroup));
             Assert.Contains("two InHouse", pMsg);

@@ -58,6 +58,21 @@ namespace Tests.Lanrevo.Venues
             Assert.Empty(waiting());
         }
 
+        // deleteAllReservations takes the venue's downloaded (WebUpdated) reservations with their rate rows.
+        [Fact]
+        public void DeleteAllReservationsTakesTheirRates()
+        {
+            SdlVenue v = Make.Venue("Redownloaded");
+            SdlReservation r = Make.Reservation(v.VenueID, Make.RoomType(v.VenueID, "Loft", 1), DateTime.Today.AddDays(3), 1, -1);
+            r.WebUpdated = true;
+            r.addRateDetails(r.DateArrival, 450m);
+            Assert.True(r.save());
+            Assert.Equal(1, SdlDB.countRows("SdReservationRates", "WHERE VenueID=" + v.VenueID, SdlDB.newConnection()));
+            Assert.True(SdlReservation.deleteAllReservations(v.VenueID));
+            Assert.Equal(0, SdlDB.countRows("SdReservationRates", "WHERE VenueID=" + v.VenueID, SdlDB.newConnection()));
+            Assert.Equal(0, SdlDB.countRows("SdReservations", "WHERE VenueID=" + v.VenueID, SdlDB.newConnection()));
+        }
+
         // A web booking that could not be downloaded is remembered by its web reservation number.
         [Fact]
         public void UndownloadableBookingIsRemembered()

@@ -2693,15 +2693,15 @@ namespace LANREVO
                     sqlCmd = "DELETE FROM SxReservationContacts WHERE Row_ReservationID IN (SELECT Row_ReservationID FROM SdReservations WHERE VenueID = " + venueID.ToString() + " AND WebUpdated = " + SdlDB.SQLBoolean(true) + ")";
                     cmd = new SqlCommand(sqlCmd, lConn);
                     cmd.ExecuteNonQuery();
+                    sqlCmd = "DELETE FROM SdReservationRates WHERE Row_ReservationID IN (SELECT Row_ReservationID FROM SdReservations WHERE VenueID = " + venueID.ToString() + " AND WebUpdated = " + SdlDB.SQLBoolean(true) + ")";
+                    cmd = new SqlCommand(sqlCmd, lConn);
+                    lSuccess = (cmd.ExecuteNonQuery() > 0);
                     sqlCmd = "DELETE FROM SdReservations WHERE VenueID = " + venueID.ToString() + " AND WebUpdated = " + SdlDB.SQLBoolean(true);
                     cmd = new SqlCommand(sqlCmd, lConn);
                     cmd.ExecuteNonQuery();
                     sqlCmd = "DELETE FROM SdContacts WHERE VenueID = " + venueID.ToString() + " AND Row_ContactID NOT IN (SELECT Row_ContactID FROM SxReservationContacts)";
                     cmd = new SqlCommand(sqlCmd, lConn);
                     cmd.ExecuteNonQuery();
-                    sqlCmd = "DELETE FROM SdReservationRates WHERE Row_ReservationID IN (SELECT Row_ReservationID FROM SdReservations WHERE VenueID = " + venueID.ToString() + " AND WebUpdated = " + SdlDB.SQLBoolean(true) + ")";
-                    cmd = new SqlCommand(sqlCmd, lConn);
-                    lSuccess = (cmd.ExecuteNonQuery() > 0);
                     lConn.Close();
                 }
             }
@@ -4117,7 +4117,7 @@ namespace LANREVO
             }
             if (pChangeToStatus == SdlDB.RSvStatusInHouse)
             {
-                lCurrResCount = SdlVenue.CountReservationStatusOnProduct(pRes.ProductID, SdlDB.RSvStatusInHouse, pRes.ReservationID, pRes.VenueID);
+                lCurrResCount = SdlVenue.CountReservationStatusOnProduct(pRes.ProductID, SdlDB.RSvStatusInHouse, pRes.Row_ReservationID, pRes.VenueID);
                 if (lCurrResCount > 0)
                 {
                     pMessage = "System does not allow you to have two InHouse reservations in the same room !";
@@ -4222,7 +4222,7 @@ namespace LANREVO
                         foreach (SdlReservation res in groupList)
                         {
                             lRes = res;
-                            lCount = SdlVenue.CountReservationStatusOnProduct(lRes.ProductID, SdlDB.RSvStatusInHouse, lRes.ReservationID, lRes.VenueID);
+                            lCount = SdlVenue.CountReservationStatusOnProduct(lRes.ProductID, SdlDB.RSvStatusInHouse, lRes.Row_ReservationID, lRes.VenueID);
                             if (lCount <= 0)
                             {
                                 lRes.ReservationStatusID = statusID;
