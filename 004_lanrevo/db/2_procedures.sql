@@ -55,14 +55,14 @@ $$;
 
 CREATE FUNCTION DepositReport(venueid integer, channelid integer, venuedepositperc double precision, islitechannel smallint)
 RETURNS TABLE (Row_ReservationID integer, ReservationID integer, DateCreated timestamp, DateArrival timestamp, DateDeparture timestamp,
-               Guest varchar, BookedByName varchar, GroupName varchar, RoomNum varchar, Total numeric, DepositPerc double precision,
+               Guest citext, BookedByName citext, GroupName citext, RoomNum citext, Total numeric, DepositPerc double precision,
                DepositDue numeric, Paid numeric, Outstanding numeric, DueDate timestamp)
 LANGUAGE sql AS $$
     SELECT x.Row_ReservationID, x.ReservationID, x.DateCreated, x.DateArrival, x.DateDeparture, x.Guest, x.BookedByName, x.GroupName, x.RoomNum,
            x.Total, x.Perc, round(x.Total * x.Perc::numeric / 100, 2), x.Paid, round(x.Total * x.Perc::numeric / 100, 2) - x.Paid,
            CASE WHEN x.FromCreated = 0 THEN x.DateArrival - x.DueDays * interval '1 day' ELSE x.DateCreated + x.DueDays * interval '1 day' END
     FROM (SELECT r.Row_ReservationID, r.ReservationID, r.DateCreated, r.DateArrival, r.DateDeparture,
-                 (SELECT trim(coalesce(c.FirstName, '') || ' ' || coalesce(c.LastName, '')) FROM SdContacts AS c WHERE c.Row_ContactID = r.CRSContactID)::varchar AS Guest,
+                 (SELECT trim(coalesce(c.FirstName, '') || ' ' || coalesce(c.LastName, '')) FROM SdContacts AS c WHERE c.Row_ContactID = r.CRSContactID)::citext AS Guest,
                  r.BookedByName, r.GroupName,
                  (SELECT m.ProductName FROM SdRooms AS m WHERE m.VenueID = r.VenueID AND m.ProductID = r.ProductID LIMIT 1) AS RoomNum,
                  coalesce(nullif((SELECT sum(t.Amount) FROM SdTransactions AS t

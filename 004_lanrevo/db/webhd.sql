@@ -2,12 +2,12 @@
 
 CREATE TABLE Clients (
     ClientID          integer PRIMARY KEY,
-    Name              varchar,
-    ApplicationID     varchar,
-    LiteApplicationID varchar,
-    InvoiceText       varchar,
-    InvoiceLogoURL    varchar,
-    BankingUserGroup  varchar,
+    Name              citext,
+    ApplicationID     citext,
+    LiteApplicationID citext,
+    InvoiceText       citext,
+    InvoiceLogoURL    citext,
+    BankingUserGroup  citext,
     BankingSMS        smallint
 );
 

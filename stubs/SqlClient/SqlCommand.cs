@@ -135,7 +135,7 @@ namespace System.Data.SqlClient
                 case SqlDbType.Binary:
                 case SqlDbType.VarBinary:
                 case SqlDbType.Image: t = NpgsqlDbType.Bytea; clr = typeof(byte[]); break;
-                default: t = NpgsqlDbType.Text; clr = typeof(string); break;
+                default: t = NpgsqlDbType.Citext; clr = typeof(string); break;   // compared without regard to case, as the schema's text
             }
             // A text parameter holding no text (an id, or NULL for one) takes the column's type in SQL Server: sent untyped, it does here too.
             if (clr == typeof(string) && !(Value is string)) t = NpgsqlDbType.Unknown;

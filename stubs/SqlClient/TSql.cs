@@ -282,6 +282,7 @@ namespace System.Data.SqlClient
             MoveTop(t);
             NameSubqueries(t);
             Unqualify(t);
+            OrderNulls(t);
             StringBuilder sb = new StringBuilder();
             foreach (Token k in t)
             {
@@ -341,6 +342,28 @@ namespace System.Data.SqlClient
                     }
                     if (t[i].Text == "(") depth++;
                     if (t[i].Text == ")") depth--;
+                }
+            }
+        }
+
+        // SQL Server orders NULL below every value: each ORDER BY item gets NULLS FIRST, or NULLS LAST when DESC.
+        static void OrderNulls(List<Token> t)
+        {
+            for (int i = 0; i + 1 < t.Count; i++)
+            {
+                if (!t[i].Is("ORDER") || !t[i + 1].Is("BY")) continue;
+                for (int j = i + 2, depth = 0; ; j++)
+                {
+                    bool end = j == t.Count || (depth == 0 && (t[j].Text == ")" || t[j].Is("LIMIT")));
+                    if (end || (depth == 0 && t[j].Text == ","))
+                    {
+                        string nulls = t[j - 1].Is("DESC") ? "NULLS LAST" : "NULLS FIRST";
+                        t.Insert(j++, new Token(nulls, 'w', true));
+                        if (end) break;
+                        continue;
+                    }
+                    if (t[j].Text == "(") depth++;
+                    if (t[j].Text == ")") depth--;
                 }
             }
         }

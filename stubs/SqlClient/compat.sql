@@ -1,6 +1,9 @@
 -- Stands in for SQL Server's built-in functions and operators that LANREVO's T-SQL uses
 -- (System.Data.SqlClient carried to PostgreSQL through Npgsql; TSql.cs quotes the bare date part: DATEADD('DAY', ...)).
 
+-- text that compares without regard to case, as SQL Server's default collation does (the schema's text columns)
+CREATE EXTENSION IF NOT EXISTS citext;
+
 -- GETDATE(): the local date and time (SQL Server's datetime keeps milliseconds)
 CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp
     LANGUAGE sql STABLE AS $$ SELECT localtimestamp(3) $$;

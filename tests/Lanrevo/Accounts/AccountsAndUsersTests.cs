@@ -27,6 +27,7 @@ namespace Tests.Lanrevo.Accounts
             Assert.True(b.save());
             SdlAccount listed = Assert.Single(SdlAccount.LoadAllVenue(venue));
             Assert.Equal(new object[] { "021 555", false }, new object[] { listed.Tell, listed.TaxRegistered });
+            Assert.False(SdlAccount.CheckIfAccountExists(a.CompanyName, -1, venue));   // taken, whatever the case (it asks in upper case)
         }
 
         // An agent logs in to a venue or a channel with the account's user name (any case) and its exact password.

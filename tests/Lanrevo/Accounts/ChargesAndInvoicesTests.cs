@@ -40,18 +40,23 @@ namespace Tests.Lanrevo.Accounts
         }
 
         // A package product is charged at the price and quantity its rate gives for the arrival day
-        // (SdhRate keeps day d at index d - 1), when quoted and when charged.
+        // (SdhRate keeps day d at index d - 1), when quoted and when charged. Only the inclusion's row is flagged as a package:
+        // the room type's row sorts after it (a NULL ProductTypeID comes first, as on SQL Server).
         [Fact]
         public void PackageProductIsPricedFromTheArrivalDay()
         {
             int venue = Data.Venue(), channel = Data.Channel(), rateName = 77, package = 55;
             SdhRate rate = new SdhRate();
+            rate.addProductType(1, SdhRate.RATE_TYPE_UNIT, venue, rateName);
             rate.addProduct(package, venue, rateName, (int)SdhRate.PackagesRateType.PerUnit);
-            SdhRate.RateValues v = rate.mRateVals[0];
-            v.mChannelID = channel; v.mMonth = 3; v.mYear = 2031; v.mIsPackage = true;
-            v.mUnit[9] = 100m; v.mQuantity[9] = 2;    // 10 March
-            v.mUnit[10] = 999m; v.mQuantity[10] = 5;  // 11 March
-            rate.mRateVals[0] = v;
+            for (int i = 0; i < 2; i++)
+            {
+                SdhRate.RateValues v = rate.mRateVals[i];
+                v.mChannelID = channel; v.mMonth = 3; v.mYear = 2031; v.mIsPackage = i == 1;
+                v.mUnit[9] = 100m; v.mQuantity[9] = 2;    // 10 March
+                v.mUnit[10] = 999m; v.mQuantity[10] = 5;  // 11 March
+                rate.mRateVals[i] = v;
+            }
             Assert.True(rate.save());
 
             SdlReservation res = Data.Res(venue, channel, new DateTime(2031, 3, 10), 3, 0);

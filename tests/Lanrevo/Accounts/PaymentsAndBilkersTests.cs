@@ -76,7 +76,7 @@ namespace Tests.Lanrevo.Accounts
             Func<SdlBilkers[], int[]> ids = found => (found ?? new SdlBilkers[0]).Select(x => x.BilkerID).ToArray();
             Assert.Equal(new[] { b.BilkerID }, ids(SdlBilkers.search("", "", c.IdentityNumber, "", "", "", "", "")));
             Assert.Equal(new[] { b.BilkerID }, ids(SdlBilkers.search("", "", "", "", "", "", "", b.CaseNumber)));
-            Assert.Equal(new[] { b.BilkerID }, ids(SdlBilkers.search("joh", c.LastName.Substring(0, 9).ToLowerInvariant(), "", "", "", "", "Fraud", "")));
+            Assert.Equal(new[] { b.BilkerID }, ids(SdlBilkers.search("joh", c.LastName.Substring(0, 9).ToLowerInvariant(), "", "", "", "", "FRAUD", "")));
             Assert.Equal(new[] { b.BilkerID }, ids(SdlBilkers.search("", "", "", "", "", b.Offence.Substring(5), "All", "")));
             Assert.Empty(ids(SdlBilkers.search("", c.LastName, "", "", "", "", "Theft", "")));
         }

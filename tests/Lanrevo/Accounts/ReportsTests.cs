@@ -59,6 +59,21 @@ namespace Tests.Lanrevo.Accounts
             Assert.Equal(new[] { 60m, 200m }, byChannel.Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["Outstanding"])).OrderBy(d => d));
         }
 
+        // Money keeps four decimals, as SQL Server's: the reports' sums of charges taxed at 15% (100 = 86.9565 + 13.0435).
+        [Fact]
+        public void BusinessSourceAndInvoicesSumTaxedCharges()
+        {
+            DateTime arrive = DateTime.Today.AddDays(12);
+            SdlReservation res = Data.Res(Data.Venue(), Data.Channel(), arrive, 2, 200m);
+            SdlTransaction night1 = Data.Tran(res, 7, -1, 100m, true), night2 = Data.Tran(res, 7, -1, 100m, true);
+            Assert.True(new SdlInvoice { VenueID = res.VenueID, Row_ReservationID = res.Row_ReservationID, UserID = 1, Transactions = new[] { night1, night2 } }.Save());
+
+            DataRow source = LiteReports.BusinessSource(res.VenueID, arrive, arrive.AddDays(1)).Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { "Unspecified", 173.913m }, new object[] { source[0], Convert.ToDecimal(source[1]) });
+            DataRow invoice = LiteReports.Invoices(res.VenueID, DateTime.Today, DateTime.Today).Tables[0].Rows.Cast<DataRow>().Single();
+            Assert.Equal(new[] { 200m, 26.087m }, new[] { Convert.ToDecimal(invoice["Sales"]), Convert.ToDecimal(invoice["Tax"]) });
+        }
+
         // Report: Lordalia's commission on the reservations made on a venue's channels.
         [Fact]
         public void ReportGivesLordaliaCommissionOnTheVenuesReservations()

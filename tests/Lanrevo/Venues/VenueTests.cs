@@ -73,7 +73,8 @@ namespace Tests.Lanrevo.Venues
             Assert.Equal(new[] { 3, 2, 3 }, days.Select(x => x.Products.Single(p => p.ProductTypeID == t.ProductTypeID).Count));
             Assert.Equal(new[] { 3, 2, 3 }, SdlVenues.GetAvailRoomCountByDay(day, day.AddDays(2), v.VenueID, 3).Select(x => x.CountAvail));
 
-            Make.Sql("UPDATE SdRooms SET DisplayTime = '09:30' WHERE VenueID = " + v.VenueID);   // an activity's start time
+            t.DisplayTime = "09:30";   // an activity's start time, kept on its room type
+            Assert.True(t.save());
             SdlVenues.activityProduct slot = SdlVenues.GetAvailActivityProducts(day.AddDays(1), v.VenueID, 10).Single();
             Assert.Equal(new[] { t.ProductTypeID, 9, 1 }, new[] { slot.ProductTypeID, slot.StartTime.Hour, slot.Guests });
         }
