@@ -169,6 +169,20 @@ namespace Tests.Miura
         }
 
         [Fact]
+        public void M2_M3_CompleteAtOnceAfterStartReadsItsOwnAnswer()
+        {
+            for (int i = 0; i < 8; i++)     // BankControl completes at once when the start's status is neither 0 nor 1
+                using (var s = new Session(Visa, timeout: 2))
+                {
+                    s.Query();
+                    s.Start(12345);
+                    var done = JObject.Parse(s.Driver.completeTransaction(Gateway("00")));
+                    Assert.Equal("Approved", S(done, ParameterKey.StatusDescription));
+                    Assert.Equal("0", S(done, ParameterKey.ResultCode));
+                }
+        }
+
+        [Fact]
         public void M2_M3_SwipedSignatureCardChecksTheLastFourDigits()
         {
             using (var s = new Session(Visa + "Entry=swipe\n"))
@@ -214,6 +228,21 @@ namespace Tests.Miura
                 int reset = Array.FindLastIndex(lines, l => l.Contains("SOFT RESET"));
                 Assert.True(start >= 0 && reset > start);
                 Assert.Contains(lines.Skip(reset), l => l.Contains("DISPLAY Ready for Transaction"));
+            }
+        }
+
+        [Fact]
+        public void M4_ResetInsideTheDisplayCycleLeavesTheNextCommandItsOwnAnswer()
+        {
+            using (var s = new Session(Visa, timeout: 2))
+            {
+                s.Query();
+                s.Start(100);
+                Thread.Sleep(1300);     // "Waiting for Authorisation" is up; the blank display is due
+                s.Driver.resetDeviceStatus();
+                s.Driver.retrieveSystemLogs();
+                Assert.Contains("SOFT RESET", s.CallBack.Logs);
+                Assert.EndsWith("DISPLAY Ready for Transaction", s.CallBack.Logs.Split('\n').Last(l => l.Contains(" DISPLAY")));
             }
         }
 

@@ -253,12 +253,14 @@ namespace melnolia.common.router.miura.api
 
         private void DisplayAndWait(string displayText)
         {
+            if (StopWaitingForAuthorisationThread)
+                return;
             MiuraMessage message = new MiuraMessage(callback, isDebug);
             Display displayCommand = new Display(true);
             displayCommand.setDisplayText(displayText);
             write(message.prepareCommand(displayCommand));
 
-            while (StopWaitingForAuthorisationThread == false)             
+            while (true)             
             {
                 Byte[] buffer = ReadFromQueue();
 
@@ -299,6 +301,8 @@ namespace melnolia.common.router.miura.api
         public void stopWaitingForAuthorisationThread()
         {
             StopWaitingForAuthorisationThread = true;
+            if (waitingForAuthorisationThread != null)
+                waitingForAuthorisationThread.Join();
         }
 
         /// <summary>
