@@ -161,7 +161,16 @@ namespace Banking
 
                     Boolean success = mClient.DoTransaction(out pStatusCode, out pData, mBankClient.UserGroup, gatewayAuthorisationRequest);
 
-                    gatewayCompleteTransactionResponse = BuildMiuraCompleteTransactionRequest(pData);
+                    if (success && ServiceReference1.HttpStatusCode.OK == pStatusCode && !String.IsNullOrEmpty(pData))
+                        gatewayCompleteTransactionResponse = BuildMiuraCompleteTransactionRequest(pData);
+                    else
+                    {
+                        pData = "";
+                        JObject gatewayFailure = new JObject();
+                        gatewayFailure[melnolia.common.router.util.ParameterKey.ResultCode] = "9";
+                        gatewayCompleteTransactionResponse = gatewayFailure.ToString();
+                        addText("Gateway error - " + pStatusCode);
+                    }
                 }
 
                 gatewayCompleteTransactionResponse = mMiuraDriver.completeTransaction(gatewayCompleteTransactionResponse);
@@ -249,7 +258,8 @@ namespace Banking
             }
             catch (Exception pException)
             {
-                mClient.Close();
+                if (mClient != null)
+                    mClient.Abort();
                 addText(pException.Message);
                 addText(pException.StackTrace);
             }
