@@ -6,12 +6,14 @@ namespace Banking
     {
         private System.Windows.Forms.Label PromptLabel;
         private System.Windows.Forms.PictureBox pictureBoxWait;
+        private readonly System.Threading.ManualResetEvent shownEvent = new System.Threading.ManualResetEvent(false);
 
         public SulWaitDiag(string pText, string pHeaderText)
         {
             InitializeComponent();
             this.Text = string.IsNullOrEmpty(pHeaderText) ? "Lordalia" : pHeaderText;
             PromptLabel.Text = pText;
+            this.Shown += delegate { shownEvent.Set(); };
             new System.Threading.Thread(new System.Threading.ThreadStart(ShowForm)) { IsBackground = true }.Start();
             Application.DoEvents();
         }
@@ -88,6 +90,7 @@ namespace Banking
         /// </summary>
         public void kill()
         {
+            shownEvent.WaitOne();
             if (this.InvokeRequired)
             {
                 this.Invoke(new System.Windows.Forms.MethodInvoker(delegate
