@@ -215,7 +215,8 @@ namespace melnolia.common.router.miura.api
             }
             catch (MobilePosTimeoutException e)
             {
-                abort(1);
+                if (!isAbort)
+                    abort(1);
                 throw e;
             }
             catch (MobilePosCancelledException e)
@@ -339,7 +340,7 @@ namespace melnolia.common.router.miura.api
                                 if (unsolicitedMessage.deserialize())
                                 {
                                     cardStatusResponse = unsolicitedMessage.getCardStatusResponse();
-                                    if (!cardStatusResponse.isCardPresent())
+                                    if (cardStatusResponse != null && !cardStatusResponse.isCardPresent())
                                     {
                                         break;
                                     }
@@ -1693,14 +1694,14 @@ namespace melnolia.common.router.miura.api
                             string deviceStatus = unsolicitedMessage.getDeviceStatusValue();
 
                             // Check if require signature is required
-                            if (deviceStatus.Equals("02"))
+                            if (deviceStatus != null && deviceStatus.Equals("02"))
                                 signatureRequired = false;
                         }
                     }
 
                     if (message.MessageType == MiuraMessageType.MultipacketResponse)
                     {
-                        rspBuffer = message.getInformationField();
+                        rspBuffer = appendPacket(rspBuffer, message.getInformationField());
                         continue;                   // Loop round and check the next packer
                     }
 
@@ -1827,7 +1828,7 @@ namespace melnolia.common.router.miura.api
                                 if (unsolicitedMessage.deserialize())
                                 {
                                     CardStatusResponse cardStatusResponse = unsolicitedMessage.getCardStatusResponse();
-                                    if (!cardStatusResponse.isCardPresent())
+                                    if (cardStatusResponse != null && !cardStatusResponse.isCardPresent())
                                     {
                                         break;
                                     }
@@ -1881,7 +1882,7 @@ namespace melnolia.common.router.miura.api
                 
                     if (message.MessageType == MiuraMessageType.MultipacketResponse)
                     {
-                        rspBuffer = message.getInformationField();
+                        rspBuffer = appendPacket(rspBuffer, message.getInformationField());
                         continue;                   // Loop round and check the next packer
                     }
 
@@ -1966,7 +1967,7 @@ namespace melnolia.common.router.miura.api
                         if (unsolicitedMessage.deserialize())
                         {
                             CardStatusResponse cardStatusResponse = unsolicitedMessage.getCardStatusResponse();
-                            if (!cardStatusResponse.isCardPresent())
+                            if (cardStatusResponse != null && !cardStatusResponse.isCardPresent())
                             {
                                 break;
                             }
@@ -2148,7 +2149,7 @@ namespace melnolia.common.router.miura.api
 
                 do
                 {
-                    Byte[] buffer = ReadFromQueue();
+                    Byte[] buffer = ReadFromQueue(timeout);
                     message = new MiuraMessage(callback, isDebug);
                     message.decodeMessage(buffer);
                 }    
@@ -3007,8 +3008,18 @@ namespace melnolia.common.router.miura.api
             }
             else
             {
-                return true;
+                return ret;
             }
+        }
+
+        private static byte[] appendPacket(byte[] rspBuffer, byte[] packet)
+        {
+            if (rspBuffer == null)
+                return packet;
+            byte[] ret = new byte[rspBuffer.Length + packet.Length];
+            Array.Copy(rspBuffer, 0, ret, 0, rspBuffer.Length);
+            Array.Copy(packet, 0, ret, rspBuffer.Length, packet.Length);
+            return ret;
         }
     }
 }
