@@ -93,8 +93,17 @@ namespace melnolia.common.router.miura
                     t = str.Substring(i, l);
                     i += l;
                     int ls = HexDigit(str[i]) * 16 + HexDigit(str[i + 1]);
-                    ls *= 2;
                     i += 2;
+                    if (ls > 0x80)
+                    {
+                        int n = ls & 0x7F;
+                        ls = 0;
+                        for (int k = 0; k < n; k++, i += 2)
+                        {
+                            ls = ls * 256 + HexDigit(str[i]) * 16 + HexDigit(str[i + 1]);
+                        }
+                    }
+                    ls *= 2;
                     v = str.Substring(i, ls);
                     i += ls;
 
