@@ -344,7 +344,17 @@ namespace melnolia.common.router.miura
 				{
 					return false;
 				}
-				if (this.message[1] == 0x81)
+				if (this.message[1] == 0x82)
+				{
+					if (this.message.Length < 4)
+					{
+						return false;
+					}
+					length = (this.message[2] & 0xff) << 8;
+					length |= (this.message[3] & 0xff);
+					indicatorOrLength = 4;
+				}
+				else if (this.message[1] == 0x81)
 				{
 					if (this.message.Length < 3)
 					{
@@ -384,6 +394,21 @@ namespace melnolia.common.router.miura
 							Array.Copy(templateE2, tlvLength + 3, applicationBytes, 0, length);
 							application.applicationIdentifier = MessageUtil.toHex(applicationBytes);
 							tlvLength += 3 + length;
+						}
+						else if (tlvLength + 3 <= templateE2.Length)
+						{
+							// Skip other two-byte 9F tags
+							length = (templateE2[tlvLength + 2] & 0xff);
+							if (!fitsIn(templateE2, tlvLength + 3, length))
+							{
+								return false;
+							}
+							tlvLength += 3 + length;
+							continue;
+						}
+						else
+						{
+							break;
 						}
 
 						if (tlvLength + 2 <= templateE2.Length && templateE2[tlvLength] == (byte)0x50)
