@@ -158,10 +158,21 @@ namespace melnolia.common.router.miura
 
 		private string getTagInTemplate(string tag, string template)
 		{
-			int tagPosition = template.IndexOf(tag);
-			if (tagPosition >= 0)
+			int position = 0;
+			while (position + 2 <= template.Length)
 			{
-				int dataLengthPosition = tagPosition + tag.Length;
+				int tagPosition = position;
+				int firstByte = Convert.ToInt32(template.Substring(position, 2), 16);
+				position += 2;
+				if ((firstByte & 0x1F) == 0x1F)
+				{
+					while (position + 2 <= template.Length && (Convert.ToInt32(template.Substring(position, 2), 16) & 0x80) != 0)
+					{
+						position += 2;
+					}
+					position += 2;
+				}
+				int dataLengthPosition = position;
 				if (dataLengthPosition + 2 > template.Length)
 				{
 					return null;
@@ -173,12 +184,13 @@ namespace melnolia.common.router.miura
 				{
 					return null;
 				}
-				return template.Substring(dataValuePosition, dataValueLength);
+				if (dataLengthPosition - tagPosition == tag.Length && template.Substring(tagPosition, tag.Length) == tag)
+				{
+					return template.Substring(dataValuePosition, dataValueLength);
+				}
+				position = (firstByte & 0x20) != 0 ? dataValuePosition : dataValuePosition + dataValueLength;
 			}
-			else
-			{
-				return null;
-			}
+			return null;
 		}
 
 		private static bool fitsIn(byte[] buffer, int offset, int length)
