@@ -559,7 +559,7 @@ namespace LANREVO
                 string sql = "SELECT A.CompanyName," +
                     "(SELECT TOP 1 (C.FirstName + ' ' + C.LastName) FROM SdContacts C WHERE C.CompanyID = A.Row_AccountID) AS ContactPerson," +
                     "(SELECT TOP 1 C.Email FROM SdContacts C WHERE C.CompanyID = A.Row_AccountID) AS Email," +
-                    "(SELECT C.TellWork FROM SdContacts C WHERE C.CompanyID = A.Row_AccountID) AS Tel" +
+                    "(SELECT TOP 1 C.TellWork FROM SdContacts C WHERE C.CompanyID = A.Row_AccountID) AS Tel" +
                     " FROM SdAccounts A WHERE A.Row_AccountID=" + pRow_AccountID;
 
                 SqlCommand myCommand = new SqlCommand(sql, conn);
