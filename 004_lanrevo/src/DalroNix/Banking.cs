@@ -72,6 +72,8 @@ namespace LANREVO
             }
             catch
             {
+                m_Connection.Close();
+                throw;
             }
 
             return Trans;
