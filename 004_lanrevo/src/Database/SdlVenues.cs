@@ -601,7 +601,7 @@ namespace LANREVO
             SdlVenue[] venues = loadChannelVenues(pChannelID);
             if (pVenue != null && pVenue.Length > 0)
             {
-                for (int i = 0; i < pVenue.Length; i++)
+                for (int i = 0; venues != null && i < pVenue.Length && i < venues.Length; i++)
                 {
                     SdlVenue ven = new SdlVenue();
                     ven.VenueID = venues[i].VenueID;
@@ -1875,7 +1875,7 @@ namespace LANREVO
                 if (pAccountID > 0)
                 {
                     string VCSTerm = GetVCSTerminal(pVenueID, pChannelID);
-                    if (VCSTerm == SdlDB.VCSLordaliaTerminal || VCSTerm == SdlDB.VCSLordaliaActivityTerminal) return retVal;
+                    if (VCSTerm == SdlDB.VCSLordaliaTerminal || VCSTerm == SdlDB.VCSLordaliaActivityTerminal) { mycon.Close(); return retVal; }
                     sqlString = "SELECT DepositPercentage FROM SdAccounts WHERE Row_AccountID = " + pAccountID;
                     sqlCmd = new SqlCommand(sqlString, mycon);
                     sqlRead = sqlCmd.ExecuteReader();
@@ -2052,16 +2052,16 @@ namespace LANREVO
                 {
                     if (pChannelID > 0 && pVenueID > 0)
                     {
-                        retVal = sqlReader.GetBoolean(0);
-                        if (!retVal) retVal = sqlReader.GetBoolean(1);
+                        retVal = !sqlReader.IsDBNull(0) && sqlReader.GetBoolean(0);
+                        if (!retVal) retVal = !sqlReader.IsDBNull(1) && sqlReader.GetBoolean(1);
                     }
                     else if (pChannelID > 0)
                     {
-                        retVal = sqlReader.GetBoolean(0);
+                        retVal = !sqlReader.IsDBNull(0) && sqlReader.GetBoolean(0);
                     }
                     else
                     {
-                        retVal = sqlReader.GetBoolean(1);
+                        retVal = !sqlReader.IsDBNull(1) && sqlReader.GetBoolean(1);
                     }
                 }
                 sqlReader.Close();
