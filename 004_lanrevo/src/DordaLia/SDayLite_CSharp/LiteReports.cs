@@ -145,7 +145,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@startDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				myConnection.Close();
@@ -389,7 +389,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@startDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				myConnection.Close();
@@ -485,7 +485,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@startDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				myConnection.Close();
@@ -548,7 +548,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL + SQLOrderBy, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@startDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				myConnection.Close();
@@ -598,7 +598,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@startDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@endDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				myConnection.Close();
@@ -659,7 +659,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL + SQLWhereDate + SQLOrderBy, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				if (MyData != null && MyData.Tables != null && MyData.Tables.Count > 0) {
@@ -673,7 +673,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL + SQLWhereDate + SQLOrderBy, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				MyData = new DataSet();
 				myAdapter.Fill(MyData);
@@ -688,7 +688,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL + SQLWhereDate + SQLOrderBy, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				MyData = new DataSet();
 				myAdapter.Fill(MyData);
@@ -753,7 +753,7 @@ namespace LANREVO {
 					" (SELECT ISNULL(SUM(ISNULL(trans.Tax,0)),0) FROM SdTransactions as trans WHERE " + SQLWhere + " AND trans.ProductID IS NOT NULL AND trans.IsAccommodation = " + SdlDB.SQLBoolean(false) + " AND trans.OnAccount = " + SdlDB.SQLBoolean(true) + ") AS TransExtraCompanyTax," +
 					" (SELECT ISNULL(SUM(ISNULL(trans.Levy1Total,0)),0) FROM SdTransactions as trans WHERE " + SQLWhere + " AND trans.ProductID IS NOT NULL AND trans.IsAccommodation = " + SdlDB.SQLBoolean(false) + " AND trans.OnAccount = " + SdlDB.SQLBoolean(true) + ") AS TransExtraCompanyLevy1," +
 					" (SELECT ISNULL(SUM(ISNULL(trans.Levy2Total,0)),0) FROM SdTransactions as trans WHERE " + SQLWhere + " AND trans.ProductID IS NOT NULL AND trans.IsAccommodation = " + SdlDB.SQLBoolean(false) + " AND trans.OnAccount = " + SdlDB.SQLBoolean(true) + ") AS TransExtraCompanyLevy2," +
-					" (SELECT ISNULL(SUM(ISNULL(trans.Tax,0)),0) FROM SdTransactions as trans WHERE " + SQLWhere + " AND trans.ExpenseTypeID IS NOT NULL AND trans.OnAccount = " + SdlDB.SQLBoolean(true) + ") AS TransExpenseCompany" +
+					" (SELECT ISNULL(SUM(ISNULL(trans.Tax,0)),0) FROM SdTransactions as trans WHERE " + SQLWhere + " AND trans.ExpenseTypeID IS NOT NULL AND trans.OnAccount = " + SdlDB.SQLBoolean(true) + ") AS TransExpenseCompanyTax" +
 					"	FROM SdReservations AS res" +
 					"	WHERE res.VenueID = @VenueID" +
 					"	AND res.ProductID IS NOT NULL" +
@@ -766,7 +766,7 @@ namespace LANREVO {
 				myCommand = new SqlCommand(SQL, myConnection);
 				myCommand.Parameters.Add("@VenueID", SqlDbType.Int).Value = pVenueID;
 				myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = pStartDate.Date;
-				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.AddDays(1).AddSeconds(-1).Date;
+				myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1).AddSeconds(-1);
 				myAdapter = new SqlDataAdapter(myCommand);
 				myAdapter.Fill(MyData);
 				myConnection.Close();
