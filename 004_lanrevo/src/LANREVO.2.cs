@@ -362,7 +362,7 @@ namespace LANREVO
 			get 
 			{
                 if (mWebsite != null)
-                    if (!mWebsite.Contains("http://"))
+                    if (!mWebsite.Contains("http://") && !mWebsite.Contains("https://"))
                         mWebsite = "http://" + mWebsite;
 				return mWebsite; 
 			}
@@ -370,7 +370,7 @@ namespace LANREVO
 			{ 
 				mWebsite = value;
                 if (mWebsite != null)
-                    if (!mWebsite.Contains("http://"))
+                    if (!mWebsite.Contains("http://") && !mWebsite.Contains("https://"))
                         mWebsite = "http://" + mWebsite;
 			} 
 		}
@@ -799,7 +799,7 @@ namespace LANREVO
                     mGroupname3 = (reader.IsDBNull(5) ? "" : reader.GetString(5));
                     mWebsite = (reader.IsDBNull(6) ? "" : reader.GetString(6));
                     if (mWebsite != null)
-                        if (!mWebsite.Contains("http://"))
+                        if (!mWebsite.Contains("http://") && !mWebsite.Contains("https://"))
                             mWebsite = "http://" + mWebsite;
                     mPostalAddress = (reader.IsDBNull(7) ? "" : reader.GetString(7));
                     mPostalProv = (reader.IsDBNull(8) ? "" : reader.GetString(8));
@@ -1653,7 +1653,7 @@ namespace LANREVO
                 }
 
                 if (mWebsite != null)
-                    if (!mWebsite.Contains("http://"))
+                    if (!mWebsite.Contains("http://") && !mWebsite.Contains("https://"))
                         mWebsite = "http://" + mWebsite;
 
                 conn.Open();
