@@ -39,8 +39,8 @@ namespace LANREVO
             System.Data.SqlClient.SqlConnection conn = SdlDB.newConnection();
             System.Data.SqlClient.SqlDataReader rdr;
 
-            sql = "SELECT ReservationID,Row_ReservationID,(SELECT LordaliaCommPerc FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID),(SELECT LordaliaCommAmount FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID),(SELECT LordaliaCommMontlyAmount FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID),AccommodationTotal,(SELECT Name FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID) FROM SdReservations WHERE DateCreated>=@startDate AND DateCreated<=@endDate";
-            if (pIsOwnWebsite) sql += " AND VenueID = @VenueID AND ChannelID = @ChannelID"; else sql += " AND ChannelID IN (SELECT DISTINCT ChannelID FROM SdVenueChannels WHERE VenueID = @venueID)";
+            sql = "SELECT ReservationID,Row_ReservationID,(SELECT LordaliaCommPerc FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID),(SELECT LordaliaCommAmount FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID),(SELECT LordaliaCommMontlyAmount FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID),AccommodationTotal,(SELECT Name FROM SdChannels WHERE SdChannels.ChannelID = SdReservations.ChannelID) FROM SdReservations WHERE DateCreated>=@startDate AND DateCreated<@endDate";
+            if (pIsOwnWebsite) sql += " AND VenueID = @VenueID AND ChannelID = @ChannelID"; else sql += " AND VenueID = @venueID AND ChannelID IN (SELECT DISTINCT ChannelID FROM SdVenueChannels WHERE VenueID = @venueID)";
             sql += " ORDER BY DateCreated";
 
             try
@@ -49,7 +49,7 @@ namespace LANREVO
                 cmd = new System.Data.SqlClient.SqlCommand(sql, conn);
 
                 cmd.Parameters.Add("@startDate", System.Data.SqlDbType.DateTime).Value = pStartDate.Date;
-                cmd.Parameters.Add("@endDate", System.Data.SqlDbType.DateTime).Value = pEndDate.Date;
+                cmd.Parameters.Add("@endDate", System.Data.SqlDbType.DateTime).Value = pEndDate.Date.AddDays(1);
                 cmd.Parameters.Add("@venueID", System.Data.SqlDbType.Int).Value = pVenue;
 
                 if (pIsOwnWebsite) cmd.Parameters.Add("@ChannelID", System.Data.SqlDbType.Int).Value = SdlDB.ChannelID.Lordalia;
