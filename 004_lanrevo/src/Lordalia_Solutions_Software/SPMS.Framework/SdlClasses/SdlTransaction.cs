@@ -869,15 +869,15 @@ namespace LANREVO
 					"," +
 					((mChild3>=0) ? mChild3 : 0)+
 					","+
-					mTaxPerc +
+					mTaxPerc.ToString(System.Globalization.CultureInfo.InvariantCulture) +
 					"," +
 					SdlDB.SQLBoolean(mIsAccommodation) +
 					"," +
 					SdlDB.SQLSetIdStr(mOriginal_Row_ReservationID) +
 					"," +
-					mLevy1Total +
+					mLevy1Total.ToString(System.Globalization.CultureInfo.InvariantCulture) +
 					"," +
-					mLevy2Total +
+					mLevy2Total.ToString(System.Globalization.CultureInfo.InvariantCulture) +
 					"," +
 					SdlDB.SQLSetIdStr(mRateNameID) +
 					","+
@@ -1340,6 +1340,7 @@ namespace LANREVO
 								}
 								else
 								{
+									int baseQty = qty;
 									if (res.Adults > 0)
 									{
 										decimal price = rv.mAdultpp[res.DateArrival.Day - 1];
@@ -1351,7 +1352,7 @@ namespace LANREVO
 									if (res.Child1 > 0)
 									{
 										decimal price = rv.mChild1pp[res.DateArrival.Day - 1];
-										qty = qty * res.Child1;
+										qty = baseQty * res.Child1;
 										string desc = " - per child";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
 									}
@@ -1359,7 +1360,7 @@ namespace LANREVO
 									if (res.Child2 > 0)
 									{
 										decimal price = rv.mChild2pp[res.DateArrival.Day - 1];
-										qty = qty * res.Child2;
+										qty = baseQty * res.Child2;
 										string desc = " - per child";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
 									}
@@ -1367,7 +1368,7 @@ namespace LANREVO
 									if (res.Child3 > 0)
 									{
 										decimal price = rv.mChild3pp[res.DateArrival.Day - 1];
-										qty = qty * res.Child3;
+										qty = baseQty * res.Child3;
 										string desc = " - per child";
 										tempTotal = tempTotal + chargePackageProduct(res, pUserID, pOnAccount, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
 									}
@@ -1824,6 +1825,7 @@ namespace LANREVO
 								}
 								else
 								{
+									int baseQty = qty;
 									if (res.Adults > 0)
 									{
 										decimal price = rv.mAdultpp[res.DateArrival.Day - 1];
@@ -1836,7 +1838,7 @@ namespace LANREVO
 									if (res.Child1 > 0)
 									{
 										decimal price = rv.mChild1pp[res.DateArrival.Day - 1];
-										qty = qty * res.Child1;
+										qty = baseQty * res.Child1;
 										string desc = " - per child";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
 										rateTrans.Add(tran);
@@ -1845,7 +1847,7 @@ namespace LANREVO
 									if (res.Child2 > 0)
 									{
 										decimal price = rv.mChild2pp[res.DateArrival.Day - 1];
-										qty = qty * res.Child2;
+										qty = baseQty * res.Child2;
 										string desc = " - per child";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
 										rateTrans.Add(tran);
@@ -1854,7 +1856,7 @@ namespace LANREVO
 									if (res.Child3 > 0)
 									{
 										decimal price = rv.mChild3pp[res.DateArrival.Day - 1];
-										qty = qty * res.Child3;
+										qty = baseQty * res.Child3;
 										string desc = " - per child";
 										tran = getPackageProductTrans(res, pUserID, false, pAccomTax, pLevy1Percentage, pLevy2Percentage, pLevy1RateType, pLevy2RateType, desc, qty, price, rv.mProductID);
 										rateTrans.Add(tran);
@@ -1883,7 +1885,7 @@ namespace LANREVO
 
 			CalcReservationBalance(pRow_ReservationID, out guestBalance, out accountBalance);
 
-			sqlString = "UPDATE SdReservations SET BalanceGuest="+guestBalance+",BalanceCompany="+accountBalance+" WHERE Row_ReservationID="+pRow_ReservationID; 
+			sqlString = "UPDATE SdReservations SET BalanceGuest="+guestBalance.ToString(System.Globalization.CultureInfo.InvariantCulture)+",BalanceCompany="+accountBalance.ToString(System.Globalization.CultureInfo.InvariantCulture)+" WHERE Row_ReservationID="+pRow_ReservationID; 
 				
 			conn.Open();
 			dbCommand = new SqlCommand(sqlString,conn);
@@ -1982,6 +1984,8 @@ namespace LANREVO
 					{
 						cancelTran.Amount = cancelTran.Amount*-1;
 						cancelTran.Tax = cancelTran.Tax*-1;
+						cancelTran.Levy1Total = cancelTran.Levy1Total*-1;
+						cancelTran.Levy2Total = cancelTran.Levy2Total*-1;
 		
 				
 						cancelTran.DateChanged = System.DateTime.Now;
