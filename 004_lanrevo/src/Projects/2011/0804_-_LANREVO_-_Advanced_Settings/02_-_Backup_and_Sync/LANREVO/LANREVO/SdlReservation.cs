@@ -1719,7 +1719,7 @@ namespace LANREVO
         {
             decimal mAccomAmt = new decimal(0);
             int mDays = 0;
-            if (pInfo.ArrivalDate <= pStartDate && pInfo.DepartureDate > pStartDate)
+            if (pInfo.ArrivalDate <= pStartDate && pInfo.DepartureDate > pStartDate && pInfo.DepartureDate <= pEndDate)
             {
                 mDays = (pInfo.DepartureDate.Date - pStartDate.Date).Days;
             }
@@ -1727,7 +1727,7 @@ namespace LANREVO
             {
                 mDays = (pInfo.DepartureDate.Date - pInfo.ArrivalDate.Date).Days;
             }
-            else if (pInfo.ArrivalDate <= pEndDate && pInfo.DepartureDate > pEndDate)
+            else if (pInfo.ArrivalDate >= pStartDate && pInfo.ArrivalDate <= pEndDate && pInfo.DepartureDate > pEndDate)
             {
                 mDays = (pEndDate.Date - pInfo.ArrivalDate.Date).Days + 1;
             }
@@ -2111,7 +2111,7 @@ namespace LANREVO
                     cmd.Parameters.Add("@NoChargeChild1", SqlDbType.Bit).Value = mNoChargeChild1;
                     cmd.Parameters.Add("@NoChargeChild2", SqlDbType.Bit).Value = mNoChargeChild2;
                     cmd.Parameters.Add("@NoChargeChild3", SqlDbType.Bit).Value = mNoChargeChild3;
-                    cmd.Parameters.Add("@PricePerDayPerPerson", SqlDbType.Int).Value = mPricePerDayPerPerson;
+                    cmd.Parameters.Add("@PricePerDayPerPerson", SqlDbType.Decimal).Value = mPricePerDayPerPerson;
                 }
                 cmd.Parameters.Add("@DateArrival", SqlDbType.DateTime).Value = mDateArrival.Date;
                 cmd.Parameters.Add("@DateDeparture", SqlDbType.DateTime).Value = mDateDeparture.Date;
@@ -2583,7 +2583,8 @@ namespace LANREVO
             int lIndex = 0;
             SdlContact[] lContacts;
             if (row_contactID <= 0) lContacts = null;
-            if (mContacts == null) lContacts = null;
+            if (mContacts == null) return;
+            if (!Array.Exists(mContacts, c => c.Row_ContactID == row_contactID)) return;
             if (mContacts.Length == 1)
             {
                 lContacts = null;
@@ -2659,7 +2660,8 @@ namespace LANREVO
         {
             int lIndex = 0;
             SdlExtraProduct[] lExtraProducts;
-            if (mExtraProducts == null) lExtraProducts = null;
+            if (mExtraProducts == null) return;
+            if (!Array.Exists(mExtraProducts, p => p.CRSChargeNo == pCRSChargeNo)) return;
             if (mExtraProducts.Length == 1)
             {
                 lExtraProducts = null;
@@ -2707,6 +2709,8 @@ namespace LANREVO
             }
             catch
             {
+                lConn.Close();
+                lSuccess = false;
             }
             return lSuccess;
         }
@@ -4172,7 +4176,7 @@ namespace LANREVO
                 if (pEntireGroup)
                 {
                     int[] lFolioArr;
-                    mGroupRes = pRes.getGroupInfo(pRes.GroupFolio, ref pRes, out lFolioArr);
+                    mGroupRes = pRes.getGroupInfo(pRes.CRS_GroupID, ref pRes, out lFolioArr);
                     if (mGroupRes != null)
                     {
                         bool mSuccess = true;
