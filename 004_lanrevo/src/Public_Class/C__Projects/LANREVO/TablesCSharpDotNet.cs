@@ -330,6 +330,7 @@ namespace LANREVO {
                         ps[ix].Code = SdlDB.SQLGetString(rdr, 2);
                         ps[ix].Description = SdlDB.SQLGetString(rdr, 3);
                         ps[ix].Price = rdr.IsDBNull(4) ? 0.0M : rdr.GetDecimal(4);
+                        ps[ix].mTaxed = rdr.IsDBNull(5) ? true : rdr.GetBoolean(5);
                         ps[ix].ChannelID = SdlDB.SQLGetId(rdr, 6);
                         ps[ix].VenueID = SdlDB.SQLGetId(rdr, 7);
                         ps[ix].MaxQuantity = rdr.GetInt32(8);
@@ -338,6 +339,8 @@ namespace LANREVO {
                         if (!rdr.IsDBNull(10)) ps[ix].ImagesLoaded.Add(2);
                         if (!rdr.IsDBNull(11)) ps[ix].ImagesLoaded.Add(3);
                         if (!rdr.IsDBNull(12)) ps[ix].ImagesLoaded.Add(4);
+                        ps[ix].mLevy1Applied = rdr.IsDBNull(13) ? false : rdr.GetBoolean(13);
+                        ps[ix].mLevy2Applied = rdr.IsDBNull(14) ? false : rdr.GetBoolean(14);
                         ps[ix].ProductTypeID = SdlDB.SQLGetId(rdr, 15);
                         ps[ix].DisplayOnWeb = rdr.IsDBNull(16) ? true : rdr.GetBoolean(16);
                         ix++;
