@@ -866,7 +866,7 @@ namespace LANREVO
             try
             {
                 myConnection.Open();
-                sql = "SELECT StaahRoomCode FROM SdRoomTypes WHERE VenueID=" + venueID.ToString() + " AND ProductID=" + productID.ToString();
+                sql = "SELECT StaahRoomCode FROM SdRoomTypes WHERE VenueID=" + venueID.ToString() + " AND ProductTypeID = (SELECT TOP 1 R.ProductTypeID FROM SdRooms R WHERE R.VenueID=" + venueID.ToString() + " AND R.ProductID=" + productID.ToString() + ")";
                 cmd = new SqlCommand(sql, myConnection);
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
