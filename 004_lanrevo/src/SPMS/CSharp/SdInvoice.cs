@@ -392,7 +392,8 @@ namespace LANREVO
                         throw new Exception("Error updating Invoice Link : TransactionID was -1 for invoice ID " + mInvoiceID);
 
                     iNextID = SdlDB.getNextValue(_conn, "LinkID", "SxInvoiceTransaction");
-                    strsql = "INSERT INTO SxInvoiceTransaction VALUES (@LinkID,@InvoiceID,@TransactionID,@VenueID)";
+                    strsql = "IF NOT EXISTS (SELECT 1 FROM SxInvoiceTransaction WHERE InvoiceID=@InvoiceID AND TransactionID=@TransactionID AND VenueID=@VenueID) " +
+                             "INSERT INTO SxInvoiceTransaction VALUES (@LinkID,@InvoiceID,@TransactionID,@VenueID)";
                     clscmd = new SqlCommand(strsql, _conn);
                     clscmd.Parameters.Add("@LinkID", SqlDbType.Int).Value = iNextID;
                     clscmd.Parameters.Add("@InvoiceID", SqlDbType.Int).Value = mInvoiceID;
