@@ -1162,12 +1162,12 @@ namespace LANREVO
                 dbCommand.Parameters.Add("@IntegratorID", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mIntegratorID);
                 dbCommand.Parameters.Add("@Name", SqlDbType.VarChar).Value = SdlDB.setStringPar(mName, false);
                 dbCommand.Parameters.Add("@VenueCommPerc", SqlDbType.Real).Value = mVenueCommPerc;
-                dbCommand.Parameters.Add("@VenueCommAmount", SqlDbType.Int).Value = mVenueCommAmount;
-                dbCommand.Parameters.Add("@VenueCommMontlyAmount", SqlDbType.Int).Value = mVenueCommMontlyAmount;
+                dbCommand.Parameters.Add("@VenueCommAmount", SqlDbType.Money).Value = mVenueCommAmount;
+                dbCommand.Parameters.Add("@VenueCommMontlyAmount", SqlDbType.Money).Value = mVenueCommMontlyAmount;
                 dbCommand.Parameters.Add("@VenueCommCurrency", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mVenueCommCurrency);
                 dbCommand.Parameters.Add("@LordaliaCommPerc", SqlDbType.Real).Value = mLordaliaCommPerc;
-                dbCommand.Parameters.Add("@LordaliaCommAmount", SqlDbType.Int).Value = mLordaliaCommAmount;
-                dbCommand.Parameters.Add("@LordaliaCommMontlyAmount", SqlDbType.Int).Value = mLordaliaCommMontlyAmount;
+                dbCommand.Parameters.Add("@LordaliaCommAmount", SqlDbType.Money).Value = mLordaliaCommAmount;
+                dbCommand.Parameters.Add("@LordaliaCommMontlyAmount", SqlDbType.Money).Value = mLordaliaCommMontlyAmount;
                 dbCommand.Parameters.Add("@LordaliaCurrency", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mLordaliaCommCurrency);
                 dbCommand.Parameters.Add("@CommencementDate", SqlDbType.DateTime).Value = mCommencementDate.Date;
                 dbCommand.Parameters.Add("@PostalAddress", SqlDbType.VarChar).Value = SdlDB.setStringPar(mPostalAddress, true);
