@@ -22,6 +22,8 @@ namespace LANREVO
         }
 
 
+        private static SdlChannel[] _mChannels;
+
         public static SdlChannel[] mChannels
         {
             get
@@ -30,7 +32,7 @@ namespace LANREVO
             }
             set
             {
-                mChannels = value;
+                _mChannels = value;
             }
         }
 
