@@ -487,6 +487,7 @@ namespace LANREVO
 			if(mContactID <=0)
 				return false;
 			SqlConnection cnn = null;
+			bool lInsert = false;
 			try
 			{
                 cnn = SdlDB.newConnection();
@@ -495,6 +496,7 @@ namespace LANREVO
 				if(mBilkerID < 1)
 				{
 					mBilkerID = SdlDB.getNextValue(cnn,"BilkerID","SdBilkers");
+					lInsert = true;
 					lcmdString="Insert Into SdBilkers (ContactID,VenueID,CaseNumber,Offence,Alias1,Alias2,Alias3,Alias4,Alias5,Category,Photo1,Photo2,BilkerID) Values (@ContactID,@VenueID,@CaseNumber,@Offence,@Alias1,@Alias2,@Alias3,@Alias4,@Alias5,@Category,@Photo1,@Photo2,@BilkerID)";
 				}
 				else
@@ -544,6 +546,8 @@ namespace LANREVO
 			}
 			catch(Exception)
 			{
+				if(lInsert)
+					mBilkerID = 0;
 				cnn.Close();
 				return false;
 			}
