@@ -1135,7 +1135,7 @@ namespace LANREVO
 				sqlCommand.Parameters.Add("@Name",				SqlDbType.VarChar).Value= SdlDB.setStringPar(mName,false);
 				sqlCommand.Parameters.Add("@APIName",			SqlDbType.VarChar).Value= SdlDB.setStringPar(mAPIName,true);
 				sqlCommand.Parameters.Add("@CommPerc",			SqlDbType.Real).Value	= mCommPerc;
-				sqlCommand.Parameters.Add("@CommAmount",		SqlDbType.Int).Value	= mCommAmount;
+				sqlCommand.Parameters.Add("@CommAmount",		SqlDbType.Decimal).Value	= mCommAmount;
 				sqlCommand.Parameters.Add("@CommCurrency",		SqlDbType.Int).Value	= SdlDB.SQLSetIdParm(mCommCurrency);
 				sqlCommand.Parameters.Add("@CommencementDate",	SqlDbType.DateTime).Value	= mCommencementDate.Date;
 				sqlCommand.Parameters.Add("@PostalAddress",		SqlDbType.VarChar).Value= SdlDB.setStringPar(mPostalAddress,true);
