@@ -93,6 +93,7 @@ namespace LANREVO
         {
             string SQL;
             SqlCommand lCmd;
+            bool lIsNew = (mReservationTextID == -1);
             if (mReservationTextID == -1)
             {
                 mReservationTextID = SdlDB.getNextValue(SdlDB.Connection, "ReservationTextID", "SdReservationTexts");
@@ -127,7 +128,9 @@ namespace LANREVO
             {
                 SdlDB.Connection.Close();
                 
-                throw (new Exception("Could not save Reservation Text " + mReservationTextID.ToString() , e));
+                Exception lEx = new Exception("Could not save Reservation Text " + mReservationTextID.ToString() , e);
+                if (lIsNew) mReservationTextID = -1;
+                throw (lEx);
             }
 
             return true;
