@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 
 namespace LANREVO
 {
@@ -277,14 +278,17 @@ namespace LANREVO
                             tPrevYearVal = reader.GetInt16(5);
                         }
 
-                        if (tPrevMonthVal == reader.GetByte(4) || tPrevYearVal == reader.GetInt16(5))
+                        if (tPrevMonthVal == reader.GetByte(4) && tPrevYearVal == reader.GetInt16(5))
                         {
                             monthRateID = SdlDB.SQLGetId(reader, 0);
                             tProdID = SdlDB.SQLGetId(reader, 1);
                             tProdTypeID = SdlDB.SQLGetId(reader, 2);
                             tRateType = reader.GetByte(6);
 
+                            int tPrevCount = (mRateVals == null) ? 0 : mRateVals.Length;
                             add(tProdID, tProdTypeID, pVenueID, pRateNameID, tRateType);
+                            if (mRateVals.Length == tPrevCount)
+                                continue;
 
                             mRateVals[mRateVals.Length - 1].mMonthRateID = monthRateID;
                             mRateVals[mRateVals.Length - 1].mProductID = tProdID;
@@ -316,77 +320,77 @@ namespace LANREVO
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mSingle[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mSingle[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = sharing.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mSharing[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mSharing[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = extra.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mExtraAdult[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mExtraAdult[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = child1.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mChild1[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mChild1[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = child2.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mChild2[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mChild2[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = child3.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mChild3[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mChild3[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = unit.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mUnit[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mUnit[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = adultpp.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mAdultpp[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mAdultpp[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = child1pp.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mChild1pp[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mChild1pp[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = child2pp.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mChild2pp[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mChild2pp[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = child3pp.Split(splitter);
                             index = 0;
                             for (; index < 31; index++)
                             {
-                                mRateVals[mRateVals.Length - 1].mChild3pp[index] = Convert.ToDecimal(splittedStr[index]);
+                                mRateVals[mRateVals.Length - 1].mChild3pp[index] = Convert.ToDecimal(splittedStr[index], CultureInfo.InvariantCulture);
                             }
 
                             splittedStr = quantity.Split(splitter);
@@ -463,7 +467,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mSingle[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mSingle[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -471,7 +475,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mSharing[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mSharing[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -479,7 +483,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mExtraAdult[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mExtraAdult[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -487,7 +491,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mChild1[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mChild1[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -495,7 +499,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mChild2[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mChild2[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -503,7 +507,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mChild3[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mChild3[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -511,22 +515,14 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mUnit[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mUnit[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry + "'";
 
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mAdultpp[index].ToString() + ",";
-                        }
-                        qry = qry.Substring(0, qry.Length - 1);
-                        qry = qry + "'";
-
-                        qry = qry + ",'";
-                        for (index = 0; index < 31; index++)
-                        {
-                            qry = qry + mRateVals[counter].mChild1pp[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mAdultpp[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -534,7 +530,7 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mChild2pp[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mChild1pp[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
@@ -542,7 +538,15 @@ namespace LANREVO
                         qry = qry + ",'";
                         for (index = 0; index < 31; index++)
                         {
-                            qry = qry + mRateVals[counter].mChild3pp[index].ToString() + ",";
+                            qry = qry + mRateVals[counter].mChild2pp[index].ToString(CultureInfo.InvariantCulture) + ",";
+                        }
+                        qry = qry.Substring(0, qry.Length - 1);
+                        qry = qry + "'";
+
+                        qry = qry + ",'";
+                        for (index = 0; index < 31; index++)
+                        {
+                            qry = qry + mRateVals[counter].mChild3pp[index].ToString(CultureInfo.InvariantCulture) + ",";
                         }
                         qry = qry.Substring(0, qry.Length - 1);
                         qry = qry + "'";
