@@ -42,7 +42,7 @@ namespace LANREVO {
 			SqlCommand cmd;
 			SqlConnection Dcon = SdlDB.newConnection();
 			if (mVenueID <= 0 && mChannelID <= 0) return false;
-			if (mRateNameID > 0 && SdlDB.countRows("SdRateNames", "WHERE VenueID=" + mVenueID + " AND RateNameID=" + mRateNameID, Dcon) != 0) {
+			if (mRateNameID > 0 && SdlDB.countRows("SdRateNames", "WHERE VenueID=" + mVenueID + " AND RateNameID=" + mRateNameID + " AND ChannelID=" + mChannelID, Dcon) != 0) {
 				SQLstr = "UPDATE SdRateNames SET " +
 				" IsActive=" + SdlDB.SQLBoolean(mIsActive) +
 				",Name=" + SdlDB.setString(mName, false) +
