@@ -8,10 +8,12 @@ namespace LANREVO
     [Serializable]
     public class SdlUsers
     {
+        private static SdlUser[] sUsers;
+
         public static SdlUser[] mUsers
         {
             get { return loadAll(-1); }
-            set { mUsers = value; }
+            set { sUsers = value; }
         }
 
         public static SdlUser getUser(int userID)
