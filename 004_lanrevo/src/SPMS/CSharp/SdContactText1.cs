@@ -90,6 +90,7 @@ namespace LANREVO
 		{
             string strsql;
             SqlCommand clscmd;
+            bool lIsNew = (mContactText1ID == -1);
 
             if (mContactText1ID == -1)
             {
@@ -119,7 +120,9 @@ namespace LANREVO
             catch (Exception err)
             {
                 SdlDB.Connection.Close();
-                throw new Exception("Could not save Contact Text1 " + mContactText1ID.ToString(), err);
+                Exception lEx = new Exception("Could not save Contact Text1 " + mContactText1ID.ToString(), err);
+                if (lIsNew) mContactText1ID = -1;
+                throw lEx;
             }
 			return true;
 		}

@@ -90,6 +90,7 @@ namespace LANREVO
         {
             string strsql;
             SqlCommand clscmd;
+            bool lIsNew = (mContactText2ID == -1);
 
             if (mContactText2ID == -1)
             {
@@ -120,7 +121,9 @@ namespace LANREVO
             catch (Exception err)
             {
                 SdlDB.Connection.Close();
-                throw new Exception("Could not save Contact Text2 " + mContactText2ID.ToString(), err);
+                Exception lEx = new Exception("Could not save Contact Text2 " + mContactText2ID.ToString(), err);
+                if (lIsNew) mContactText2ID = -1;
+                throw lEx;
             }
 			return true;
 		}
