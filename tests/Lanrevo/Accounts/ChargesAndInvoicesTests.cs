@@ -1,5 +1,6 @@
 // L16 charges and transactions (SdlTransaction) and L17 invoices (SdlInvoice, SdlInvoices).
 using System;
+using System.Globalization;
 using System.Linq;
 using LANREVO;
 using Xunit;
@@ -69,6 +70,53 @@ namespace Tests.Lanrevo.Accounts
             Assert.Equal(new object[] { "", (short)2, 200m, rateName }, new object[] { msg, charged.Quantity, charged.Amount, charged.RateNameID });
         }
 
+        // Per person, each child is charged the package's quantity once, as each adult is.
+        [Fact]
+        public void PerPersonPackageChargesEachChildTheRatesQuantity()
+        {
+            int venue = Data.Venue(), channel = Data.Channel(), rateName = 78, package = 56;
+            SdhRate rate = new SdhRate();
+            rate.addProduct(package, venue, rateName, SdhRate.RATE_TYPE_PP);
+            SdhRate.RateValues v = rate.mRateVals[0];
+            v.mChannelID = channel; v.mMonth = 3; v.mYear = 2031; v.mIsPackage = true;
+            v.mAdultpp[9] = 100m; v.mChild1pp[9] = 40m; v.mQuantity[9] = 2;
+            rate.mRateVals[0] = v;
+            Assert.True(rate.save());
+
+            SdlReservation res = Data.Res(venue, channel, new DateTime(2031, 3, 10), 3, 0);
+            res.RateNameID = rateName;
+            res.Child1 = 1;
+            SdlTransaction[] quoted = SdlTransaction.GetRateTransactions(new[] { res }, 1, 0, 0, "", "", 0, 0, 0, 0, "R").Where(t => t.ProductID == package).ToArray();
+            Assert.Equal(new[] { "4 400", "2 80" }, quoted.Select(t => t.Quantity + " " + t.Amount.ToString("0")));
+        }
+
+        // Under South Africa's culture (a decimal comma) a charge with a fractional tax and levy saves;
+        // its cancellation reverses the levy with the amount, and so the tax.
+        [Fact]
+        public void LeviedChargeSavesUnderADecimalCommaAndItsCancellationReversesTheLevy()
+        {
+            SdlReservation res = Res();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("en-ZA");
+                SdlTransaction t = new SdlTransaction { VenueID = res.VenueID, ChannelID = res.ChannelID, Row_ReservationID = res.Row_ReservationID,
+                    ProductID = 7, IsAccommodation = true, Amount = 115.5m, Levy1Total = 15.5m, DateEffective = res.DateArrival };
+                Assert.True(t.Save(12.5f));
+                Assert.Equal(new[] { 115.5m, 0m }, Balances(res.Row_ReservationID));
+
+                Assert.True(t.CancelTransaction("wrong room", 1));
+                SdlTransaction cancelled = new SdlTransaction(), reversal = new SdlTransaction();
+                Assert.True(cancelled.Load(t.TransactionID));
+                Assert.True(reversal.Load(cancelled.CancelTransactionID));
+                Assert.Equal(new[] { -115.5m, -15.5m, -11.11m }, new[] { reversal.Amount, reversal.Levy1Total, Math.Round(reversal.Tax, 2) });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         static SdlInvoice Invoice(SdlReservation res, int contact, params SdlTransaction[] trans)
         {
             SdlInvoice inv = new SdlInvoice { VenueID = res.VenueID, ChannelID = res.ChannelID, Row_ReservationID = res.Row_ReservationID,
@@ -88,6 +136,8 @@ namespace Tests.Lanrevo.Accounts
             Assert.Equal(new object[] { res.Row_ReservationID, to.Row_ContactID, 350m, "Lerato Khumalo", -1 },
                 new object[] { back.Row_ReservationID, back.ContactID, back.Amount, back.InvoiceTo, back.Cancel_UserID });
             Assert.Equal(new[] { 50m, 300m }, back.Transactions.Select(t => t.Amount).OrderBy(a => a));
+            Assert.True(back.Save());  // saved again, it keeps one link a transaction
+            Assert.Equal(2, SdlDB.countRows("SxInvoiceTransaction", "WHERE InvoiceID=" + inv.InvoiceID + " AND VenueID=" + res.VenueID, SdlDB.newConnection()));
 
             Assert.Equal(2, Assert.Single(SdlInvoices.LoadAllOnReser(res.Row_ReservationID)).Transactions.Length);
             Assert.True(SdlInvoices.VoidAllInvoicesOnReser(res.Row_ReservationID, "reissue", 4));
