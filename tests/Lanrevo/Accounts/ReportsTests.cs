@@ -83,8 +83,12 @@ namespace Tests.Lanrevo.Accounts
             int venue = Data.Venue();
             Assert.True(new SdlVenueChannel { VenueID = venue, ChannelID = channel.ChannelID, IntegratorID = 1 }.save());
             SdlReservation res = Data.Res(venue, channel.ChannelID, DateTime.Today.AddDays(3), 1, 1200m);
+            int otherVenue = Data.Venue();
+            Assert.True(new SdlVenueChannel { VenueID = otherVenue, ChannelID = channel.ChannelID, IntegratorID = 1 }.save());
+            Data.Res(otherVenue, channel.ChannelID, DateTime.Today.AddDays(3), 1, 700m);
 
-            Report.ReserDetails d = Report.GetReservationDetailsForInvoiceDetailedReport(venue, DateTime.Today, DateTime.Today.AddDays(1), false)
+            // the venue's own reservations, made up to the end of the last day
+            Report.ReserDetails d = Report.GetReservationDetailsForInvoiceDetailedReport(venue, DateTime.Today, DateTime.Today, false)
                 .Cast<Report.ReserDetails>().Single();
             Assert.Equal(new object[] { res.Row_ReservationID, 1200m, channel.Name, (short)5 }, new object[] { d.Row_ReservationID, d.AccomTotal, d.ChannelName, d.Perc });
             Report.ReserSummaryDetails s = Report.GetReservationDetailsForInvoiceReport(false).Cast<Report.ReserSummaryDetails>().Single(x => x.VenueID == venue);

@@ -99,6 +99,18 @@ namespace Tests.Lanrevo.Reservations
             }
         }
 
+        // The reservation report charges only the nights that fall in its period.
+        [Fact]
+        public void Report_CountsOnlyTheNightsInsideThePeriod()
+        {
+            SdlReservation r = new SdlReservation { VenueID = mVenue, ChannelID = mChannel, ProductID = Rooms()[0].ProductID, ReservationID = 1, Adults = 2,
+                DateArrival = Arrive.AddDays(-1), DateDeparture = Arrive.AddDays(5), PricePerDayUnit = 100m };
+            r.addContact(new SdlContact { VenueID = mVenue, FirstName = "Ann", LastName = mTag });
+            Assert.True(r.save());
+            SdlReservation.reportInfo info = (SdlReservation.reportInfo)Assert.Single(SdlReservation.GetReservationReport(Arrive, Arrive.AddDays(2), mVenue, mChannel, ""));
+            Assert.Equal(300m, info.AccomInclVAT);
+        }
+
         // L2
         [Fact]
         public void Reservation_SaveLoadWithContactsAndRates()
