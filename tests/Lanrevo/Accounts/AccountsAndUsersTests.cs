@@ -72,6 +72,7 @@ namespace Tests.Lanrevo.Accounts
             Assert.False(SdlUsers.Exist(u.Firstname, "pa55word", venue));
             Assert.Equal(u.UserID, SdlUsers.getUserID(u.Firstname, "Pa55word"));
             Assert.Equal(u.UserID, Assert.Single(SdlUsers.loadAll(venue)).UserID);
+            SdlUsers.mUsers = new[] { u };   // the list can be set
         }
 
         // IF ((SELECT COUNT (*) ...) = 0) BEGIN INSERT ... SELECT 0 END ELSE SELECT 1, and IF ... INSERT without a block.

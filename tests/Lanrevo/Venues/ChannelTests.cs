@@ -28,6 +28,7 @@ namespace Tests.Lanrevo.Venues
             Assert.Equal(c.ChannelID, SdlChannels.GetChannelID(" " + c.UserName.ToUpper(), "Secret"));   // user name in any case
             Assert.Equal(-1, SdlChannels.GetChannelID(c.UserName, "secret"));
             Assert.Equal("Jo Smit", SdlChannels.GetChannelBookedByDetails(c.ChannelID).ContactPerson);   // AdminFirstname + ' ' + AdminLastname
+            SdlChannels.mChannels = new[] { c };   // the list can be set
 
             Assert.True(SdlChannels.delete(c.ChannelID, SdlDB.newConnection()));
             Assert.True(SdlIntegrators.delete(i.IntegratorID, SdlDB.newConnection()));

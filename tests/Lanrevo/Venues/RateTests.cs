@@ -53,6 +53,25 @@ namespace Tests.Lanrevo.Venues
             Assert.Equal(SdlDB.RateTypeConsts.Sliding, (SdlDB.RateTypeConsts)type);
         }
 
+        // Loading a venue's rates takes its first month only (the rows come by year and month).
+        [Fact]
+        public void VenueRatesLoadTheFirstMonthOnly()
+        {
+            SdhRateName n;
+            SdlRoomType t;
+            SdhRate r = Rate("Seasons", SdhRate.RATE_TYPE_AUTH, out n, out t);
+            r.mRateVals[0].mYear = 2031;
+            foreach (int month in new[] { 3, 4 })
+            {
+                r.mRateVals[0].mMonth = month;
+                r.mRateVals[0].mSingle[0] = 100 * month;
+                Assert.True(r.save());
+            }
+            SdhRate rb = new SdhRate();
+            Assert.True(rb.load(n.RateNameID, n.VenueID, n.ChannelID, 0, 0, false, false, true));
+            Assert.Equal(new object[] { 3, 300m }, new object[] { Assert.Single(rb.mRateVals).mMonth, rb.mRateVals[0].mSingle[0] });
+        }
+
         // A package rate adds its per-unit inclusions (product rows of the same rate) to the room's price.
         [Fact]
         public void PackageRateAddsItsInclusions()

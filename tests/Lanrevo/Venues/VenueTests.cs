@@ -18,14 +18,15 @@ namespace Tests.Lanrevo.Venues
             v.EnforceCC = true;
             v.Location.Add("Coast");
             v.ReservationText1 = "Diet";
+            v.Website = "https://lodge.example";   // a secure site keeps its scheme
             v.SiteMinderHotelCode = "SM" + v.VenueID;   // the channel managers' log-ins: UpdateIntegrators
             Assert.True(v.save(SdlDB.newConnection()));   // the UPDATE branch
             Assert.True(v.UpdateIntegrators(SdlDB.newConnection()));
 
             SdlVenue b = new SdlVenue();
             Assert.True(b.load(v.VenueID, SdlDB.newConnection()));
-            Assert.Equal(new object[] { v.Name, "Knysna", 12.5f, 450.50m, true, "Diet" },
-                new object[] { b.Name, b.PhysicalCity, b.CommPerc, b.SinglesFrom, b.EnforceCC, b.ReservationText1 });
+            Assert.Equal(new object[] { v.Name, "Knysna", 12.5f, 450.50m, true, "Diet", "https://lodge.example" },
+                new object[] { b.Name, b.PhysicalCity, b.CommPerc, b.SinglesFrom, b.EnforceCC, b.ReservationText1, b.Website });
             Assert.Contains("Coast", b.Location.Cast<string>());
             Assert.Equal(v.Name, SdlVenue.GetVenueName(v.VenueID));
             Assert.Equal("Diet", SdlVenues.getVenue(v.VenueID).ReservationText1);
