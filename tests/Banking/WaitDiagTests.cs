@@ -27,6 +27,17 @@ namespace Tests.Banking
             Assert.True(Until(() => !pDiag.Visible));
         }
 
+        [Fact]
+        public void WaitDialogKilledAtOnceGoes()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                SulWaitDiag pDiag = new SulWaitDiag("Connecting to device", "");
+                pDiag.kill();
+                Assert.True(Until(() => !pDiag.Visible));
+            }
+        }
+
         private static bool Until(Func<bool> pCondition)
         {
             Stopwatch pWatch = Stopwatch.StartNew();

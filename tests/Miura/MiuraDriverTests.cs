@@ -169,6 +169,20 @@ namespace Tests.Miura
         }
 
         [Fact]
+        public void M2_LongApplicationLabelTakesTheLongFormLength()
+        {
+            string label = new string('A', 130);    // over 127 bytes: tag 50 comes with length 81 82
+            using (var s = new Session(Visa.Replace("Label=VISA CREDIT", "Label=" + label)))
+            {
+                s.Query();
+                var j = s.Start(12345);
+                Assert.Equal(label, S(j, ParameterKey.EMV_ApplicationLabel));
+                Assert.Equal("12", S(j, ParameterKey.ExpiryMonth));
+                Assert.Equal("J SMITH", S(j, ParameterKey.CustomerName));
+            }
+        }
+
+        [Fact]
         public void M2_M3_CompleteAtOnceAfterStartReadsItsOwnAnswer()
         {
             for (int i = 0; i < 8; i++)     // BankControl completes at once when the start's status is neither 0 nor 1

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Threading.Tasks;
 using melnolia.common.router.exception;
 using melnolia.common.router.miura;
 using melnolia.common.router.miura.util;
@@ -89,6 +91,46 @@ namespace Tests.MobilePos
             Assert.True(cut.deserialize());
             Assert.Equal("1122334455667788", cut.EncryptedPIN);
             Assert.Null(cut.KeySerialNumber);
+        }
+
+        [Fact]
+        public void CandidateListSkipsOtherTagsAndTakesTheLongFormLength()
+        {
+            // E2 { 9F12 03 "ABC", 9F06 07 AID } 90 00: the 9F12 is passed over
+            var m = new ResponseMessage(MessageUtil.parseHexString(
+                "E210" + "9F1203414243" + "9F0607A0000000031010" + "9000"), null, false);
+            Assert.True(Task.Run(() => m.deserialize()).Wait(5000));
+            Assert.Equal(ResponseMessage.TYPE.MultiApplication, m.MessageType);
+            Assert.Equal("A0000000031010", m.Applications.Single().applicationIdentifier);
+
+            // the same list behind a two-byte length 82 00 0A
+            var longForm = new ResponseMessage(MessageUtil.parseHexString(
+                "E282000A" + "9F0607A0000000031010" + "9000"), null, false);
+            Assert.True(longForm.deserialize());
+            Assert.Equal("A0000000031010", longForm.Applications.Single().applicationIdentifier);
+        }
+
+        [Fact]
+        public void TagIsFoundWhereATagStartsNotInsideAnotherTagsValue()
+        {
+            // E6 { C4 04 11C30102, C3 01 01 }: the C4 text holds the digits C30102
+            var status = new UnsolicitedMessage(MessageUtil.parseHexString("E609" + "C40411C30102" + "C30101"), null, false);
+            Assert.True(status.deserialize());
+            Assert.Equal("01", status.getDeviceStatusValue());
+
+            // E1 { 48 card status, DFAE02 08 track2 holding the digits DFAE0300, DFAE03 0A ksn }
+            var swipe = new UnsolicitedMessage(MessageUtil.parseHexString(
+                "E11E" + "48020005" + "DFAE0208110DFAE0300A2233" + "DFAE030AFFFF9876543210E00001"), null, false);
+            Assert.True(swipe.deserialize());
+            Assert.Equal("110DFAE0300A2233", swipe.getEncryptedTrack2());
+            Assert.Equal("FFFF9876543210E00001", swipe.getKeySerialNumber());
+
+            // EE { DFAE02 08 data holding the same digits, DFAE03 0A ksn } 90 00
+            var encrypted = new ResponseMessage(MessageUtil.parseHexString(
+                "EE1A" + "DFAE0208110DFAE0300A2233" + "DFAE030AFFFF9876543210E00001" + "9000"), null, false);
+            Assert.True(encrypted.deserialize());
+            Assert.Equal("110DFAE0300A2233", encrypted.P2PEData);
+            Assert.Equal("FFFF9876543210E00001", encrypted.KeySerialNumber);
         }
     }
 }
