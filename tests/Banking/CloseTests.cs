@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Banking
 {
-    // B4: Close hands the success flag (a payment went through: exit code 1) to whoever holds BankControl.
+    // Close hands the success flag (a payment went through: exit code 1) to whoever holds BankControl.
     // History opens the client portal in the browser (Process.Start of its URL): nothing to observe without one.
     public class CloseTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Banking
 {
-    // B3: what BankControl lets through before a payment.
+    // What BankControl lets through before a payment.
     public class FieldRulesTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests.Banking
 {
-    // B1: LoadAll asks the bank service for the merchant and lists the Bluetooth devices.
+    // LoadAll asks the bank service for the merchant and lists the Bluetooth devices.
     public class LoadAllTests
     {
         [Fact]

@@ -5,14 +5,14 @@ using Xunit;
 
 namespace Tests.Banking
 {
-    // B2: Request Payment with a chip card in the simulated terminal (stubs/InTheHand): device status, BIN list, start transaction,
+    // Request Payment with a chip card in the simulated terminal (stubs/InTheHand): device status, BIN list, start transaction,
     // the gateway stand-in's authorisation, complete transaction, and the payment recorded through AddTransaction.
     public class PaymentTests
     {
         [Fact]
         public void ApprovedPaymentIsReportedAndRecorded()
         {
-            string pReference = "B2OK" + new Random().Next(100000, 999999);
+            string pReference = "APPR" + new Random().Next(100000, 999999);
             string pStatus = Pay(DateTime.Today.AddYears(2), pReference);
 
             Assert.Contains("Transaction Processed Successfully - R 25.50", pStatus);
@@ -25,7 +25,7 @@ namespace Tests.Banking
         [Fact]
         public void ExpiredCardShowsTheGatewaysDeclineAndRecordsNothing()
         {
-            string pReference = "B2NO" + new Random().Next(100000, 999999);
+            string pReference = "DECL" + new Random().Next(100000, 999999);
             string pStatus = Pay(DateTime.Today.AddYears(-1), pReference);
 
             Assert.Matches(@"Result Code - 54\s+Result Description - Expired card \(\d{4}\)\s*$", pStatus);

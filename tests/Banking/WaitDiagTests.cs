@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Banking
 {
-    // B5: the wait dialog shows itself on its own thread, takes a new prompt, and goes.
+    // The wait dialog shows itself on its own thread, takes a new prompt, and goes.
     public class WaitDiagTests
     {
         [Fact]

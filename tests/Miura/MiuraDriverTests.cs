@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Tests.Miura
 {
-    // M1-M6 and the driver's error paths: MiuraDriver over Banking's BlueToothCommsProvider, whose Bluetooth link
+    // The driver's commands and its error paths: MiuraDriver over Banking's BlueToothCommsProvider, whose Bluetooth link
     // (stubs/InTheHand) ends in the simulated Miura terminal presenting the card written to a card file.
     public class MiuraDriverTests
     {
@@ -122,7 +122,7 @@ namespace Tests.Miura
         static string S(JObject j, string key) { return (string)j[key]; }
 
         [Fact]
-        public void M1_QueryDeviceStatusReadsSerialVersionsBatteryAndPrinter()
+        public void QueryDeviceStatusReadsSerialVersionsBatteryAndPrinter()
         {
             using (var s = new Session(Visa))
             {
@@ -143,7 +143,7 @@ namespace Tests.Miura
         [Theory]
         [InlineData("00", "0", "Approved")]
         [InlineData("05", "4", "Declined")]
-        public void M2_M3_ChipCardIsReadThenCompletedByTheIssuersAnswer(string responseCode, string resultCode, string status)
+        public void ChipCardIsReadThenCompletedByTheIssuersAnswer(string responseCode, string resultCode, string status)
         {
             using (var s = new Session(Visa))
             {
@@ -169,7 +169,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M2_LongApplicationLabelTakesTheLongFormLength()
+        public void LongApplicationLabelTakesTheLongFormLength()
         {
             string label = new string('A', 130);    // over 127 bytes: tag 50 comes with length 81 82
             using (var s = new Session(Visa.Replace("Label=VISA CREDIT", "Label=" + label)))
@@ -183,7 +183,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M2_M3_CompleteAtOnceAfterStartReadsItsOwnAnswer()
+        public void CompleteAtOnceAfterStartReadsItsOwnAnswer()
         {
             for (int i = 0; i < 8; i++)     // BankControl completes at once when the start's status is neither 0 nor 1
                 using (var s = new Session(Visa, timeout: 2))
@@ -197,7 +197,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M2_M3_SwipedSignatureCardChecksTheLastFourDigits()
+        public void SwipedSignatureCardChecksTheLastFourDigits()
         {
             using (var s = new Session(Visa + "Entry=swipe\n"))
             {
@@ -214,7 +214,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M2_SwipedPinCardTakesTheOnlinePinAndAccount()
+        public void SwipedPinCardTakesTheOnlinePinAndAccount()
         {
             using (var s = new Session(Visa + "Entry=swipe\nPIN=1234\nAccount=1\n", bins: PinBins))
             {
@@ -228,7 +228,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M4_ResetDeviceStatusEndsTheWaitAndShowsReady()
+        public void ResetDeviceStatusEndsTheWaitAndShowsReady()
         {
             using (var s = new Session(Visa))
             {
@@ -246,7 +246,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M4_ResetInsideTheDisplayCycleLeavesTheNextCommandItsOwnAnswer()
+        public void ResetInsideTheDisplayCycleLeavesTheNextCommandItsOwnAnswer()
         {
             using (var s = new Session(Visa, timeout: 2))
             {
@@ -261,7 +261,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M5_RetrieveSystemLogsHandsTheTerminalsLogToTheCallback()
+        public void RetrieveSystemLogsHandsTheTerminalsLogToTheCallback()
         {
             using (var s = new Session(Visa))
             {
@@ -280,7 +280,7 @@ namespace Tests.Miura
         }
 
         [Fact]
-        public void M6_ReprintPrintsBothReceiptsOnTheTerminalsPrinter()
+        public void ReprintPrintsBothReceiptsOnTheTerminalsPrinter()
         {
             using (var s = new Session(Visa + "Printer=yes\n"))
             {

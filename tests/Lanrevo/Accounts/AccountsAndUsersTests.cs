@@ -1,4 +1,4 @@
-// L14 accounts (SdlAccount) and L15 users and login (SdlUser, SdlUsers, SdlUserLogin).
+// Accounts (SdlAccount) and users and login (SdlUser, SdlUsers, SdlUserLogin).
 using System.Collections.Generic;
 using LANREVO;
 using Xunit;

@@ -1,4 +1,4 @@
-// L16 charges and transactions (SdlTransaction) and L17 invoices (SdlInvoice, SdlInvoices).
+// Charges and transactions (SdlTransaction) and invoices (SdlInvoice, SdlInvoices).
 using System;
 using System.Globalization;
 using System.Linq;

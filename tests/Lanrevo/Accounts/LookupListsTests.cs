@@ -1,4 +1,4 @@
-// L21 lookup lists: countries with provinces and cities (read only, so the rows are written here), and the contact
+// Lookup lists: countries with provinces and cities (read only, so the rows are written here), and the contact
 // and reservation texts a channel keeps per venue.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// L19 card payments on the library side (BankTransaction, Banking.Search) and L20 the guest blacklist (SdlBilkers).
+// Card payments on the library side (BankTransaction, Banking.Search) and the guest blacklist (SdlBilkers).
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,4 +1,4 @@
-// L18 reports (LiteReports incl. the DepositReport procedure, and Report), computed from data each test writes.
+// Reports (LiteReports incl. the DepositReport procedure, and Report), computed from data each test writes.
 using System;
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// LANREVO reservations (jobs L1-L7) through LANREVO's own classes, against the LordaliaCRS database that stubs/setup.sh makes.
+// LANREVO reservations through LANREVO's own classes, against the LordaliaCRS database that stubs/setup.sh makes.
 // Each test makes its own venue (a random id) with its rooms, contacts and channel link.
 using System;
 using System.Collections;
@@ -41,7 +41,6 @@ namespace Tests.Lanrevo.Reservations
             return r;
         }
 
-        // L1
         [Fact]
         public void Plumbing_ConnectionSequenceAndCount()
         {
@@ -111,7 +110,6 @@ namespace Tests.Lanrevo.Reservations
             Assert.Equal(300m, info.AccomInclVAT);
         }
 
-        // L2
         [Fact]
         public void Reservation_SaveLoadWithContactsAndRates()
         {
@@ -158,7 +156,7 @@ namespace Tests.Lanrevo.Reservations
             Assert.Equal(r.Row_ReservationID, SdlReservation.GetRow_ReservationIDFromWebResNum("S" + r.Row_ReservationID + "-" + mTag));
         }
 
-        // L3: the search matches names without regard to case (SQL Server's collation; LIKE is ILIKE here).
+        // The search matches names without regard to case (SQL Server's collation; LIKE is ILIKE here).
         [Fact]
         public void Search_FindsByNameFolioPhoneAndRoom()
         {
@@ -177,7 +175,6 @@ namespace Tests.Lanrevo.Reservations
             Assert.Equal(r.Row_ReservationID, Assert.Single(SdlReservation.loadAll(Arrive, Arrive.AddDays(1), mVenue, true)).Row_ReservationID);
         }
 
-        // L4
         [Fact]
         public void Status_ChangeAndActiveOut()
         {
@@ -249,7 +246,6 @@ namespace Tests.Lanrevo.Reservations
             Assert.True(SdlOpenReservations.removeUserReservations(u2));
         }
 
-        // L5
         [Fact]
         public void Group_ConvertLoadStatusAndRemove()
         {
@@ -286,7 +282,7 @@ namespace Tests.Lanrevo.Reservations
             Assert.Equal(a.Row_ReservationID, SdlReservation.GetGroupFolio(a.Row_ReservationID));
         }
 
-        // L6: a room is taken where the stay overlaps; the first free room of the type is offered.
+        // A room is taken where the stay overlaps; the first free room of the type is offered.
         [Fact]
         public void Availability_CountsAndFirstFreeRoom()
         {
@@ -312,7 +308,6 @@ namespace Tests.Lanrevo.Reservations
             Assert.Equal(new object[] { r.Row_ReservationID, "Ann Waiting" + mTag }, new object[] { t.Folio, t.Guest });
         }
 
-        // L7
         SdlTempBooking Booking()
         {
             SdlTempBooking t = new SdlTempBooking { VenueID = mVenue, ChannelID = mChannel, LastName = "Web" + mTag, FirstName = "Wes",

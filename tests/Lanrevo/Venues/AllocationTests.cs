@@ -1,4 +1,4 @@
-// L13 allocations: SdlAllocation (rooms held for a company over a period, released ResetDays before it ends).
+// Allocations: SdlAllocation (rooms held for a company over a period, released ResetDays before it ends).
 using System;
 using System.Linq;
 using LANREVO;

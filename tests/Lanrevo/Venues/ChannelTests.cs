@@ -1,4 +1,4 @@
-// L10 channels, venue channels, integrators: SdlChannel, SdlChannels, SdlVenueChannel, SdlIntegrator(s).
+// Channels, venue channels, integrators: SdlChannel, SdlChannels, SdlVenueChannel, SdlIntegrator(s).
 using System;
 using System.Linq;
 using LANREVO;

@@ -1,4 +1,4 @@
-// Data the L8-L13 tests need, made through LANREVO's own Save methods (Sql: for what no LANREVO method writes).
+// Data the venue tests need, made through LANREVO's own Save methods (Sql: for what no LANREVO method writes).
 using System;
 using System.Data.Common;
 using LANREVO;

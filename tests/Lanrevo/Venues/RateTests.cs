@@ -1,4 +1,4 @@
-// L12 rates and rate names: SdhRate (a month's rates per room type or product), SdhRateName(s), SdhRatePrices.
+// Rates and rate names: SdhRate (a month's rates per room type or product), SdhRateName(s), SdhRatePrices.
 using System;
 using System.Linq;
 using LANREVO;

@@ -1,4 +1,4 @@
-// L11 rooms, room types, products, extra products: SdlRoom, SdlRoomType, SdlProductType, SdlProduct, SdlExtraProduct.
+// Rooms, room types, products, extra products: SdlRoom, SdlRoomType, SdlProductType, SdlProduct, SdlExtraProduct.
 using System;
 using System.Linq;
 using LANREVO;

@@ -1,4 +1,4 @@
-// L8 channel-manager sync (In1, eRes, Staah, SiteMinder, Booking.com): availability pushes waiting per manager (SdAvailability
+// Channel-manager sync (In1, eRes, Staah, SiteMinder, Booking.com): availability pushes waiting per manager (SdAvailability
 // Updated_ flags), reservations waiting to go (WebUpdated, IsTransmited), undownloadable web bookings, managers' room codes.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// L9 venues: SdlVenue (LANREVO.2.cs) and SdlVenues (Database/SdlVenues.cs).
+// Venues: SdlVenue (LANREVO.2.cs) and SdlVenues (Database/SdlVenues.cs).
 using System;
 using System.Linq;
 using LANREVO;
