@@ -289,13 +289,13 @@ namespace melnolia.common.router.miura.api
                         }
 
                         String cardSecurityCode = this.miuraDevice.getCardSecurityCode(mpiVersion);
-                        String cardType = this.miuraDevice.getExpiryDate(mpiVersion);
+                        String expiryDate = this.miuraDevice.getExpiryDate(mpiVersion);
 
                         cardSupport = MobilePosUtil.getCardSupport(null);
                         manualEntry = true;
                         this.jsonProperties = MessageUtil.setProperty(this.jsonProperties, ParameterKey.CardSecurityCode, cardSecurityCode);
-                        this.jsonProperties = MessageUtil.setProperty(this.jsonProperties, ParameterKey.ExpiryMonth, cardType.Substring(0, 2));
-                        this.jsonProperties = MessageUtil.setProperty(this.jsonProperties, ParameterKey.ExpiryYear, cardType.Substring(2));
+                        this.jsonProperties = MessageUtil.setProperty(this.jsonProperties, ParameterKey.ExpiryMonth, expiryDate.Substring(0, 2));
+                        this.jsonProperties = MessageUtil.setProperty(this.jsonProperties, ParameterKey.ExpiryYear, expiryDate.Substring(2));
                         this.jsonProperties = MessageUtil.setProperty(this.jsonProperties, "RequestSignature", "true");
                     }
                     else

@@ -844,7 +844,7 @@ namespace LANREVO
 
                 conn.Close();
 
-                Object[] junk = new Object[2];
+                Object[] venueEntry = new Object[2];
                 List<Array> venues = new List<Array>();
                 int tmpVenueID = -1;
                 String tmpVenueName = "";
@@ -869,7 +869,7 @@ namespace LANREVO
                                 break;
                             }
                         }
-                        junk = new Object[]{ tmpVenueID, tmpVenueName };
+                        venueEntry = new Object[]{ tmpVenueID, tmpVenueName };
                         bool venueListed = false;
                         foreach (Object[] listed in venues)
                         {
@@ -880,20 +880,20 @@ namespace LANREVO
                             }
                         }
                         if (!foundRateName && !venueListed)
-                            venues.Add(junk);
+                            venues.Add(venueEntry);
                     }
                 }
 
-                foreach (Object[] boxing in venues)
+                foreach (Object[] venue in venues)
                 {
                     rateName = new AccountRateNames();
 
                     rateName.Row_RateNameID = -1;
                     rateName.RateNameID = -1;
                     rateName.RateName = "Custom Rate";
-                    rateName.VenueID = Convert.ToInt32(boxing[0]);
+                    rateName.VenueID = Convert.ToInt32(venue[0]);
                     rateName.ChannelID = pChannelID;
-                    rateName.VenueName = Convert.ToString(boxing[1]);
+                    rateName.VenueName = Convert.ToString(venue[1]);
                     rateName.IsDefault = true;
                     rateName.CommPerc = 0.0;
                     rateName.DepositPerc = 0.0;

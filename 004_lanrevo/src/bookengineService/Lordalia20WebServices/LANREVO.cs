@@ -81,7 +81,7 @@ namespace LANREVO
             out decimal pUnitPrice, out Int32 pRateType, bool pFromBookNow, bool pIsCompanyRate)
         {
 
-            decimal xsingle = 0, sharing = 0, extraAdult = 0, adult = 0, child1 = 0, child2 = 0, child3 = 0, unit = 0;
+            decimal single = 0, sharing = 0, extraAdult = 0, adult = 0, child1 = 0, child2 = 0, child3 = 0, unit = 0;
 
             pRateType = (int)SdlDB.RateTypeConsts.Sliding;
             pUnitPrice = 0;
@@ -103,8 +103,8 @@ namespace LANREVO
                     {
                         pRateType = rateInfo.mRateVals[i].mRateType;
 
-                        getRateAmount(effectiveDate, rateInfo.mRateVals[i], out xsingle, out sharing, out extraAdult, out adult, out child1, out child2, out child3, out unit);
-                        pSinglePrice += xsingle;
+                        getRateAmount(effectiveDate, rateInfo.mRateVals[i], out single, out sharing, out extraAdult, out adult, out child1, out child2, out child3, out unit);
+                        pSinglePrice += single;
                         pSharingPrice += sharing;
                         pExtraAdultPrice += extraAdult;
                         pPerAdultPrice += adult;
@@ -123,8 +123,8 @@ namespace LANREVO
                     {
                         if (rateInfo.mRateVals[i].mRateType != (int)SdlDB.RateTypeConsts.Sliding)
                         {
-                            getRateAmount(effectiveDate, rateInfo.mRateVals[i], out xsingle, out sharing, out extraAdult, out adult, out child1, out child2, out child3, out unit);
-                            pSinglePrice += xsingle;
+                            getRateAmount(effectiveDate, rateInfo.mRateVals[i], out single, out sharing, out extraAdult, out adult, out child1, out child2, out child3, out unit);
+                            pSinglePrice += single;
                             pSharingPrice += sharing;
                             pExtraAdultPrice += extraAdult;
                             pPerAdultPrice += adult;

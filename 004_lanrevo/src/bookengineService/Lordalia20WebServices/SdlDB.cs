@@ -180,18 +180,18 @@ namespace LANREVO
             String pDBName = "";
             String tLine = "";
 
-            string pASSId = Path.Combine(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetAssembly(
+            string pConfigPath = Path.Combine(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetAssembly(
                         typeof(SdlDB)).CodeBase).LocalPath), "SemperCRS.config");
 
-            pASSId = pASSId.Replace(@"file:\", "");
+            pConfigPath = pConfigPath.Replace(@"file:\", "");
 
             try
             {
 
-                if (!File.Exists(pASSId))
+                if (!File.Exists(pConfigPath))
                 {
                     //Create a premade file
-                    FileStream outStrm = new FileStream(pASSId, FileMode.Create, FileAccess.Write);
+                    FileStream outStrm = new FileStream(pConfigPath, FileMode.Create, FileAccess.Write);
                     StreamWriter sendTo = new StreamWriter(outStrm);
                     sendTo.WriteLine("SERVER=" + LordaliaSQLServer);
                     sendTo.WriteLine("DBNAME=LordaliaCRS");
@@ -200,7 +200,7 @@ namespace LANREVO
                     return getConnString();
                 }
                 // Read the file for the server and database name
-                using (StreamReader reader = new StreamReader(pASSId))
+                using (StreamReader reader = new StreamReader(pConfigPath))
                 {
                     tLine = reader.ReadLine();
                     while (tLine != null && tLine.Trim() != "")

@@ -191,7 +191,7 @@ namespace melnolia.common.router.miura.api
                 if (timeout == -1)
                     timeout = this.timeout;
 
-                double timeoutInSeconds = timeout * 1000;
+                double timeoutInMilliseconds = timeout * 1000;
 
                 DateTime dateTimeStart = DateTime.Now;
                 while (ret == null)
@@ -199,7 +199,7 @@ namespace melnolia.common.router.miura.api
                     if (!ignoreTimeout() && timeout != 0)
 					{
 						TimeSpan diff = DateTime.Now - dateTimeStart;
-						if (diff.TotalMilliseconds > timeoutInSeconds)
+						if (diff.TotalMilliseconds > timeoutInMilliseconds)
 						{
 							throw new MobilePosTimeoutException("Device read timeout");
 						}

@@ -3481,47 +3481,47 @@ namespace LANREVO
 
         private static Color getStatusBackColor(int statusID, bool isBackColor)
         {
-            Color gScolor = Color.Salmon;
+            Color statusColor = Color.Salmon;
             switch (statusID)
             {
                 case 0:
                     if (isBackColor)
-                        gScolor = Color.Aqua;
+                        statusColor = Color.Aqua;
                     else
-                        gScolor = Color.Black;
+                        statusColor = Color.Black;
                     break;
                 case 1:
                     if (isBackColor)
-                        gScolor = Color.Yellow;
+                        statusColor = Color.Yellow;
                     else
-                        gScolor = Color.Black;
+                        statusColor = Color.Black;
                     break;
                 case 2:
                     if (isBackColor)
-                        gScolor = Color.Lime;
+                        statusColor = Color.Lime;
                     else
-                        gScolor = Color.Black;
+                        statusColor = Color.Black;
                     break;
                 case 3:
                     if (isBackColor)
-                        gScolor = Color.DarkGreen;
+                        statusColor = Color.DarkGreen;
                     else
-                        gScolor = Color.White;
+                        statusColor = Color.White;
                     break;
                 case 4:
                     if (isBackColor)
-                        gScolor = Color.Red;
+                        statusColor = Color.Red;
                     else
-                        gScolor = Color.Black;
+                        statusColor = Color.Black;
                     break;
                 case SdlDB.RSvStatusBlockedRoom:
                     if (isBackColor)
-                        gScolor = Color.LightGray;
+                        statusColor = Color.LightGray;
                     else
-                        gScolor = Color.Black;
+                        statusColor = Color.Black;
                     break;
             }
-            return gScolor;
+            return statusColor;
         }
 
         public static string getStatusText(int statusID)
