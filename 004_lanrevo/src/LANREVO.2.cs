@@ -121,7 +121,7 @@ namespace LANREVO
         private string mReservationText2 = "";
         private string mReservationText3 = "";
         private string mReservationText4 = "";
-        private int mIntegratorID = 2;
+        private int mIntegratorID = (int)SdlDB.IntegratorID.Lordalia;
         private string mCRSLITECurrencySymbol = "";
         private string mDefaultCountry = "";
         private float mConfirmationDepositPercentage = 0;
@@ -482,7 +482,7 @@ namespace LANREVO
 			mShowNumAvailRooms = false;
 			mSiteMinderServiceURL = "";
             mShowExtraAvailability = false;
-			mIntegratorID = 2;
+			mIntegratorID = (int)SdlDB.IntegratorID.Lordalia;
             mCRSLITECurrencySymbol = "";
             mDefaultCountry = "";
             mConfirmationDepositPercentage = 0;
@@ -1844,7 +1844,7 @@ namespace LANREVO
 						tmpAdminUser.Firstname = "LO" + mVenueID;
 						tmpAdminUser.Lastname = mName;
 						tmpAdminUser.VenueID = mVenueID;
-						tmpAdminUser.UserType = 1;
+						tmpAdminUser.UserType = (int)SdlDB.UserType.Venue;
 						tmpAdminUser.save(SdlDB.newConnection());
 					}
 				}

@@ -11,7 +11,7 @@ namespace LANREVO
     public class SdlChannel
     {
         private int mChannelID = -1;
-        private int mIntegratorID = 2;
+        private int mIntegratorID = (int)SdlDB.IntegratorID.Lordalia;
         private string mIntegratorName = "";
         private string mName = "";
         private string mUserName = "";
@@ -704,7 +704,7 @@ namespace LANREVO
         private void initNew()
         {
             mChannelID = -1;
-            mIntegratorID = 2;
+            mIntegratorID = (int)SdlDB.IntegratorID.Lordalia;
             mName = "";
             mUserName = "";
             mPassword = "";
@@ -1339,7 +1339,7 @@ namespace LANREVO
 
         public static int GetSource_ChannelID(int pChannelID)
         {
-            int defaultChannelID = 73;
+            int defaultChannelID = (int)SdlDB.ChannelID.BookVenues;
             if (pChannelID <= 0) return defaultChannelID;
             System.Data.SqlClient.SqlConnection conn = SdlDB.newConnection();
             string strSQL = "SELECT C.SourceChannelID FROM SdChannels AS C WHERE C.ChannelID = " + pChannelID;

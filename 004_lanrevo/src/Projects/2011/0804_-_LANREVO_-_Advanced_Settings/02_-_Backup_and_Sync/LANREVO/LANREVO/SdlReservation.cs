@@ -1649,19 +1649,19 @@ namespace LANREVO
                     lStatusStr = "";
                     switch (lStatus)
                     {
-                        case 0:
+                        case SdlDB.RSvStatusProvisional:
                             lStatusStr = "Provisional";
                             break;
-                        case 1:
+                        case SdlDB.RSvStatusConfirmed:
                             lStatusStr = "Confirmed";
                             break;
-                        case 2:
+                        case SdlDB.RSvStatusInHouse:
                             lStatusStr = "In House";
                             break;
-                        case 3:
+                        case SdlDB.RSvStatusCheckedOut:
                             lStatusStr = "Checked Out";
                             break;
-                        case 4:
+                        case SdlDB.RSvStatusActiveOut:
                             lStatusStr = "Active Out";
                             break;
                     }
@@ -3484,31 +3484,31 @@ namespace LANREVO
             Color statusColor = Color.Salmon;
             switch (statusID)
             {
-                case 0:
+                case SdlDB.RSvStatusProvisional:
                     if (isBackColor)
                         statusColor = Color.Aqua;
                     else
                         statusColor = Color.Black;
                     break;
-                case 1:
+                case SdlDB.RSvStatusConfirmed:
                     if (isBackColor)
                         statusColor = Color.Yellow;
                     else
                         statusColor = Color.Black;
                     break;
-                case 2:
+                case SdlDB.RSvStatusInHouse:
                     if (isBackColor)
                         statusColor = Color.Lime;
                     else
                         statusColor = Color.Black;
                     break;
-                case 3:
+                case SdlDB.RSvStatusCheckedOut:
                     if (isBackColor)
                         statusColor = Color.DarkGreen;
                     else
                         statusColor = Color.White;
                     break;
-                case 4:
+                case SdlDB.RSvStatusActiveOut:
                     if (isBackColor)
                         statusColor = Color.Red;
                     else
@@ -3529,19 +3529,19 @@ namespace LANREVO
             string rtnVal = "N/A";
             switch (statusID)
             {
-                case 0:
+                case SdlDB.RSvStatusProvisional:
                     rtnVal = "P";
                     break;
-                case 1:
+                case SdlDB.RSvStatusConfirmed:
                     rtnVal = "C";
                     break;
-                case 2:
+                case SdlDB.RSvStatusInHouse:
                     rtnVal = "In";
                     break;
-                case 3:
+                case SdlDB.RSvStatusCheckedOut:
                     rtnVal = "O";
                     break;
-                case 4:
+                case SdlDB.RSvStatusActiveOut:
                     rtnVal = "A";
                     break;
                 case SdlDB.RSvStatusBlockedRoom:
@@ -3556,19 +3556,19 @@ namespace LANREVO
             string rtnVal = "N/A";
             switch (statusID)
             {
-                case 0:
+                case SdlDB.RSvStatusProvisional:
                     rtnVal = "Provisional";
                     break;
-                case 1:
+                case SdlDB.RSvStatusConfirmed:
                     rtnVal = "Confirmed";
                     break;
-                case 2:
+                case SdlDB.RSvStatusInHouse:
                     rtnVal = "In House";
                     break;
-                case 3:
+                case SdlDB.RSvStatusCheckedOut:
                     rtnVal = "Checked Out";
                     break;
-                case 4:
+                case SdlDB.RSvStatusActiveOut:
                     rtnVal = "Active Out";
                     break;
                 case SdlDB.RSvStatusBlockedRoom:
