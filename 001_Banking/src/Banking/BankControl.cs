@@ -403,9 +403,9 @@ namespace Banking
 
             for (int l = 0; l < 3; l++)
             {
-                pText += (char)(((int)'A') + randomText.Next(0, 26));
-                pText += (char)(((int)'A') + randomText.Next(0, 26));
-                pText += (char)(((int)'0') + randomNumber.Next(0, 10));
+                pText += (char)('A' + randomText.Next(0, 26));
+                pText += (char)('A' + randomText.Next(0, 26));
+                pText += (char)('0' + randomNumber.Next(0, 10));
             }
 
             textBoxReference.Text = pText;
@@ -433,7 +433,7 @@ namespace Banking
         {
             try
             {
-                IPHostEntry x = Dns.GetHostEntry("services.lordalia.example");
+                Dns.GetHostEntry("services.lordalia.example");
                 return true;
             }
             catch
@@ -574,8 +574,7 @@ namespace Banking
                     )
                 );
 
-            var json = JsonConvert.SerializeObject(gatewayRequest);
-            return json;
+            return JsonConvert.SerializeObject(gatewayRequest);
         }
 
         private string BuildGatewayTransactionRequest(JObject transactionStartResponse)
@@ -713,9 +712,7 @@ namespace Banking
                     )
                 );
 
-            var json = JsonConvert.SerializeObject(gatewayRequest);
-
-            return json;
+            return JsonConvert.SerializeObject(gatewayRequest);
         }
 
         public static MemoryStream GetInputStream()

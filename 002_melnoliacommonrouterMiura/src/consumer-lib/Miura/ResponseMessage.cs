@@ -253,7 +253,7 @@ namespace melnolia.common.router.miura
 
 				int tlvLength = 0;
 
-				if (templateE1.Length >= 3 && templateE1[tlvLength] == (byte)0x9f && templateE1[tlvLength + 1] == (byte)0x1e)
+				if (templateE1.Length >= 3 && templateE1[tlvLength] == 0x9f && templateE1[tlvLength + 1] == 0x1e)
 				{
 					// Get device serial number
 					tlvLength += 2;
@@ -380,10 +380,10 @@ namespace melnolia.common.router.miura
 				if (templateE2.Length > 0 && templateE2[tlvLength] == 0x9f)
 				{
 					// Handle Multiple Applications being returned (Candidate List)
-					while (tlvLength < templateE2.Length && templateE2[tlvLength] == (byte)0x9f)
+					while (tlvLength < templateE2.Length && templateE2[tlvLength] == 0x9f)
 					{
 						Application application = new Application();
-						if (tlvLength + 3 <= templateE2.Length && templateE2[tlvLength] == (byte)0x9f && templateE2[tlvLength + 1] == (byte)0x06)
+						if (tlvLength + 3 <= templateE2.Length && templateE2[tlvLength] == 0x9f && templateE2[tlvLength + 1] == 0x06)
 						{
 							length = (templateE2[tlvLength + 2] & 0xff);
 							if (!fitsIn(templateE2, tlvLength + 3, length))
@@ -411,7 +411,7 @@ namespace melnolia.common.router.miura
 							break;
 						}
 
-						if (tlvLength + 2 <= templateE2.Length && templateE2[tlvLength] == (byte)0x50)
+						if (tlvLength + 2 <= templateE2.Length && templateE2[tlvLength] == 0x50)
 						{
 							length = (templateE2[tlvLength + 1] & 0xff);
 							if (!fitsIn(templateE2, tlvLength + 2, length))

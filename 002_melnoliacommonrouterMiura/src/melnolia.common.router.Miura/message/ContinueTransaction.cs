@@ -23,7 +23,7 @@ namespace melnolia.common.router.miura.message
                 return;
             }
 
-            byte[] concat = new byte[] { (byte)0x9F, 0x06 };
+            byte[] concat = new byte[] { 0x9F, 0x06 };
             byte[] AID = MessageUtil.parseHexString(aid);
             int AID_LENGTH = AID.Length;
 

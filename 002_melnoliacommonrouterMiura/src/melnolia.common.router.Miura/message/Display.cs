@@ -12,7 +12,7 @@ namespace melnolia.common.router.miura.message
 
 
         public Display(bool lightOn)
-            : base(new byte[] { CLASS, INSTRUCTION, P1, (byte)(lightOn ? P2_LCD_ON : P2_LCD_OFF) }, false) { }
+            : base(new byte[] { CLASS, INSTRUCTION, P1, lightOn ? P2_LCD_ON : P2_LCD_OFF }, false) { }
 
         public void setDisplayText(string text){
                 setBody(Encoding.UTF8.GetBytes(text));

@@ -13,7 +13,7 @@ namespace melnolia.common.router.miura.message
 
 
         public GetNumericData(bool lightOn)
-            : base(new byte[] { CLASS, INSTRUCTION, P1, (byte)(lightOn ? P2_LCD_ON : P2_LCD_OFF) }, true) { }
+            : base(new byte[] { CLASS, INSTRUCTION, P1, lightOn ? P2_LCD_ON : P2_LCD_OFF }, true) { }
 
         public void setConstructedBody(string securePromptIndex, string numberFormat)
         {

@@ -4,8 +4,8 @@ namespace melnolia.common.router.miura.message
 
         private static byte CLASS = 0xD0;
         private static byte INSTRUCTION = 0x61;
-        private static byte P1_ENABLE = (byte)0x01;
-        private static byte P1_DISABLE = (byte)0x00;
+        private static byte P1_ENABLE = 0x01;
+        private static byte P1_DISABLE = 0x00;
         private static byte P2 = 0x00;
 
 

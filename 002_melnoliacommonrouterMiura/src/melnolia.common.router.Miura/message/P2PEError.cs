@@ -3,12 +3,12 @@ namespace melnolia.common.router.miura.message
     public class P2PEError
     {
 
-		public static P2PEError OK = new P2PEError((byte)0x00);
-		public static P2PEError RootCertificateError = new P2PEError((byte)0x81);
-		public static P2PEError ProductCertificateError = new P2PEError((byte)0x82);
-		public static P2PEError TerminalCertificateError = new P2PEError((byte)0x83);
-		public static P2PEError KeySigningError = new P2PEError((byte)0x84);
-		public static P2PEError InternalError = new P2PEError((byte)0x85);
+		public static P2PEError OK = new P2PEError(0x00);
+		public static P2PEError RootCertificateError = new P2PEError(0x81);
+		public static P2PEError ProductCertificateError = new P2PEError(0x82);
+		public static P2PEError TerminalCertificateError = new P2PEError(0x83);
+		public static P2PEError KeySigningError = new P2PEError(0x84);
+		public static P2PEError InternalError = new P2PEError(0x85);
 
 		private byte value;
 
@@ -26,11 +26,11 @@ namespace melnolia.common.router.miura.message
         {
 			switch (value)
             {
-			    case (byte) 0x00: return OK;
-			    case (byte) 0x81: return RootCertificateError;
-			    case (byte) 0x82: return ProductCertificateError;
-			    case (byte) 0x83: return TerminalCertificateError;
-                case (byte) 0x84: return KeySigningError;
+			    case 0x00: return OK;
+			    case 0x81: return RootCertificateError;
+			    case 0x82: return ProductCertificateError;
+			    case 0x83: return TerminalCertificateError;
+                case 0x84: return KeySigningError;
 			    default: return InternalError;
 			}
 		}

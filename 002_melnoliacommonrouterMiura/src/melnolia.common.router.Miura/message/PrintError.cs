@@ -5,9 +5,9 @@ namespace melnolia.common.router.miura.message
     public class PrintError
     {
 
-        public static PrintError OK = new PrintError((byte)0x0);
-        public static PrintError NoPrinter = new PrintError((byte)0x2);
-        public static PrintError CheckPaper = new PrintError((byte)0x8c);
+        public static PrintError OK = new PrintError(0x0);
+        public static PrintError NoPrinter = new PrintError(0x2);
+        public static PrintError CheckPaper = new PrintError(0x8c);
 
         private byte value;
 

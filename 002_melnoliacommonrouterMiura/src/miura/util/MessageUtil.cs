@@ -134,8 +134,7 @@ namespace melnolia.common.router.miura.util
     {
       if (pan.Length < 9)
         return pan;
-      String ret = pan.Substring(0, 4) + replicate('*', pan.Length - 8) + pan.Substring(pan.Length - 4);
-      return ret;
+      return pan.Substring(0, 4) + replicate('*', pan.Length - 8) + pan.Substring(pan.Length - 4);
     }
 
     public static String replicate(char c, int count)

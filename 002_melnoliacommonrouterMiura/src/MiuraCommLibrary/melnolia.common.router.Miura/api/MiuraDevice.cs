@@ -629,8 +629,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {
@@ -683,8 +682,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {
@@ -737,8 +735,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {
@@ -791,8 +788,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {
@@ -1005,8 +1001,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {
@@ -1124,8 +1119,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {
@@ -1178,8 +1172,7 @@ namespace melnolia.common.router.miura.api
                 {
                     throw new MobilePosCancelledException("Operation cancelled by operator.");
                 }
-                String numericValue = System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
-                return numericValue;
+                return System.Text.Encoding.UTF8.GetString(inputBytes, 0, inputBytes.Length);
             }
             catch (MobilePosTimeoutException e)
             {

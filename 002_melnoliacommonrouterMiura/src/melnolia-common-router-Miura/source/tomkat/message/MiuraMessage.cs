@@ -95,7 +95,7 @@ namespace melnolia.common.router.miura
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 sb.Append("\tPrologue : " + MessageUtil.byteArrayToHexString(prologue, ' ') + System.Environment.NewLine);
                 sb.Append("\tInformation Field : " + MessageUtil.byteArrayToHexString(informationField, ' ') + System.Environment.NewLine);
-                sb.Append("\tEpilogue : " + MessageUtil.toHex((int)epilogue) + System.Environment.NewLine);
+                sb.Append("\tEpilogue : " + MessageUtil.toHex(epilogue) + System.Environment.NewLine);
                 this.callback.callBackFileData(DataType.MOBILEPOS, new MemoryStream(System.Text.Encoding.UTF8.GetBytes(sb.ToString())));
             }
         }

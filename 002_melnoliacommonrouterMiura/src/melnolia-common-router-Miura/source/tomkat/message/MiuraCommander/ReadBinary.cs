@@ -34,7 +34,7 @@ namespace melnolia.common.router.miura.message
                 Byte[] addressToRead = MessageUtil.parseHexString(str);
 
                 Byte p1 = (Byte)(addressToRead[0] + 0x80);
-                Byte p2 = (Byte)addressToRead[1];
+                Byte p2 = addressToRead[1];
                 base.setHeader(new Byte[] { CLASS, INSTRUCTION, p1, p2 });
                 base.setBody(new Byte[1] { addressToRead[2] }, (byte)bytesToRead);
             }

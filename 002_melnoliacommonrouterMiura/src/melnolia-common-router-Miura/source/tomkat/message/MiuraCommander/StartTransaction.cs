@@ -27,7 +27,7 @@ namespace melnolia.common.router.miura.message
 			String constDate = now.ToString("yyMMdd");
 			String constTime = now.ToString("HHmmss");
 
-			Byte TYPE_CONSTRUCTED = (Byte)0xE0;
+			Byte TYPE_CONSTRUCTED = 0xE0;
 
 			Byte[] tagAmt = MessageUtil.parseHexString("9F0206" + MessageUtil.leftPadZero(amount, 12));
 			Byte[] tagDate = MessageUtil.parseHexString("9A03" + constDate);

@@ -16,7 +16,7 @@ namespace melnolia.common.router.miura.message
 
         public void setDateTime (String date, String time)
         {
-            Byte TYPE_CONSTRUCTED = (Byte)0xE0;
+            Byte TYPE_CONSTRUCTED = 0xE0;
             Byte[] tagDate = MessageUtil.parseHexString("9A03" + date);
             Byte[] tagTime = MessageUtil.parseHexString("9F2103" + time);
 

@@ -26,7 +26,7 @@ namespace melnolia.common.router.miura.message
                 Byte[] addressToWrite = MessageUtil.parseHexString(str);
 
                 Byte p1 = (Byte)(addressToWrite[0] + 0x80);
-                Byte p2 = (Byte)addressToWrite[1];
+                Byte p2 = addressToWrite[1];
                 setHeader(new Byte[] { CLASS, INSTRUCTION, p1, p2 });
                 Byte[] writeData = new Byte[bytesToWrite.Length + 1];
                 writeData[0] = addressToWrite[2];
