@@ -16,16 +16,16 @@ namespace LANREVO
         private string mName = "";
         private string mUserName = "";
         private string mPassword = "";
-        private float mVenueCommPerc = (float)0;
+        private float mVenueCommPerc = 0;
         private decimal mVenueCommAmount = System.Decimal.Zero;
         private decimal mVenueCommMontlyAmount = System.Decimal.Zero;
         private int mVenueCommCurrency = 0;
-        private float mLordaliaCommPerc = (float)0;
+        private float mLordaliaCommPerc = 0;
         private decimal mLordaliaCommAmount = new decimal(10);
         private decimal mLordaliaCommMontlyAmount = System.Decimal.Zero;
         private int mLordaliaCommCurrency = 0;
         private DateTime mCommencementDate = DateTime.Today;
-        private float mDepositPerc = (float)0;
+        private float mDepositPerc = 0;
         private string mCurrencySymbol = "R";
         private string mPostalAddress = "";
         private string mPostalProv = "";
@@ -65,7 +65,7 @@ namespace LANREVO
         private string mChildLabel2 = "Child2";
         private string mChildLabel3 = "Child3";
         private bool mUseTax = true;
-        private float mTaxPercentage = (float)14;
+        private float mTaxPercentage = 14;
         private bool mOwnWebsiteChannel = false;
         private bool mUseChannelColors = false;
         private string mFont = "";
@@ -76,11 +76,11 @@ namespace LANREVO
         private string mVCSTerminal = "";
         private bool mShowExtraAvailability = false;
         private string mDefaultCountry = "";
-        private float mConfirmationDepositPercentage = (float)0;
+        private float mConfirmationDepositPercentage = 0;
         private string mLevy1Name = "";
         private string mLevy2Name = "";
-        private float mLevy1Percentage = (float)0;
-        private float mLevy2Percentage = (float)0;
+        private float mLevy1Percentage = 0;
+        private float mLevy2Percentage = 0;
         private bool mLevy1AccomOnly = false;
         private bool mLevy2AccomOnly = false;
         private int mLevy1RateType = 1;
@@ -709,16 +709,16 @@ namespace LANREVO
             mUserName = "";
             mPassword = "";
 
-            mVenueCommPerc = (float)0;
+            mVenueCommPerc = 0;
             mVenueCommAmount = System.Decimal.Zero;
             mVenueCommMontlyAmount = System.Decimal.Zero;
             mVenueCommCurrency = 0;
-            mLordaliaCommPerc = (float)0;
+            mLordaliaCommPerc = 0;
             mLordaliaCommAmount = new decimal(10);
             mLordaliaCommMontlyAmount = System.Decimal.Zero;
             mLordaliaCommCurrency = 0;
             mCommencementDate = DateTime.Today;
-            mDepositPerc = (float)0;
+            mDepositPerc = 0;
             mCurrencySymbol = "R";
 
             mPostalAddress = "";
@@ -760,7 +760,7 @@ namespace LANREVO
             mChildLabel2 = "Child2";
             mChildLabel3 = "Child3";
             mUseTax = true;
-            mTaxPercentage = (float)14;
+            mTaxPercentage = 14;
             mFont = "";
             mIsLiteChannel = false;
             mIsWhitelabel = false;
@@ -771,11 +771,11 @@ namespace LANREVO
             mUseChannelColors = false;
             mShowExtraAvailability = false;
             mDefaultCountry = "";
-            mConfirmationDepositPercentage = (float)0;
+            mConfirmationDepositPercentage = 0;
             mLevy1Name = "";
             mLevy2Name = "";
-            mLevy1Percentage = (float)0;
-            mLevy2Percentage = (float)0;
+            mLevy1Percentage = 0;
+            mLevy2Percentage = 0;
             mLevy1AccomOnly = false;
             mLevy2AccomOnly = false;
             mLevy1RateType = 1;
@@ -847,11 +847,11 @@ namespace LANREVO
                     ret = true;
                     mChannelID = SdlDB.SQLGetId(dbReader, 0);
                     mIntegratorID = SdlDB.SQLGetId(dbReader, 1);
-                    mVenueCommPerc = (dbReader.IsDBNull(2) ? (float)0 : dbReader.GetFloat(2));
+                    mVenueCommPerc = (dbReader.IsDBNull(2) ? 0 : dbReader.GetFloat(2));
                     mVenueCommAmount = (dbReader.IsDBNull(3) ? System.Decimal.Zero : dbReader.GetDecimal(3));
                     mVenueCommMontlyAmount = (dbReader.IsDBNull(4) ? System.Decimal.Zero : dbReader.GetDecimal(4));
                     mVenueCommCurrency = SdlDB.SQLGetId(dbReader, 5);
-                    mLordaliaCommPerc = (dbReader.IsDBNull(6) ? (float)0 : dbReader.GetFloat(6));
+                    mLordaliaCommPerc = (dbReader.IsDBNull(6) ? 0 : dbReader.GetFloat(6));
                     mLordaliaCommAmount = (dbReader.IsDBNull(7) ? new decimal(10) : dbReader.GetDecimal(7));
                     mLordaliaCommMontlyAmount = (dbReader.IsDBNull(8) ? System.Decimal.Zero : dbReader.GetDecimal(8));
                     mLordaliaCommCurrency = SdlDB.SQLGetId(dbReader, 9);
@@ -891,8 +891,8 @@ namespace LANREVO
                     mChildLabel2 = (dbReader.IsDBNull(43) ? "Child2" : dbReader.GetString(43));
                     mChildLabel3 = (dbReader.IsDBNull(44) ? "Child3" : dbReader.GetString(44));
                     mUseTax = (dbReader.IsDBNull(46) || dbReader.GetBoolean(46));
-                    mTaxPercentage = (dbReader.IsDBNull(47) ? (float)14 : dbReader.GetFloat(47));
-                    mDepositPerc = (dbReader.IsDBNull(49) ? (float)0 : dbReader.GetFloat(49));
+                    mTaxPercentage = (dbReader.IsDBNull(47) ? 14 : dbReader.GetFloat(47));
+                    mDepositPerc = (dbReader.IsDBNull(49) ? 0 : dbReader.GetFloat(49));
                     mCurrencySymbol = (dbReader.IsDBNull(50) ? "R" : dbReader.GetString(50));
                     byte r = 0;
                     byte g = 0;
@@ -1030,8 +1030,8 @@ namespace LANREVO
 
                     mLevy1Name = SdlDB.SQLGetString(dbReader, 89);
                     mLevy2Name = SdlDB.SQLGetString(dbReader, 90);
-                    mLevy1Percentage = (dbReader.IsDBNull(91) ? (float)0 : dbReader.GetFloat(91));
-                    mLevy2Percentage = (dbReader.IsDBNull(92) ? (float)0 : dbReader.GetFloat(92));
+                    mLevy1Percentage = (dbReader.IsDBNull(91) ? 0 : dbReader.GetFloat(91));
+                    mLevy2Percentage = (dbReader.IsDBNull(92) ? 0 : dbReader.GetFloat(92));
                     mLevy1AccomOnly = (!dbReader.IsDBNull(93) && dbReader.GetBoolean(93));
                     mLevy2AccomOnly = (!dbReader.IsDBNull(94) && dbReader.GetBoolean(94));
                     mLevy1RateType = (dbReader.IsDBNull(95) ? 1 : System.Convert.ToInt32(dbReader.GetValue(95)));
@@ -1061,7 +1061,7 @@ namespace LANREVO
                     mProFormaCancel = (!dbReader.IsDBNull(117) && dbReader.GetBoolean(117));
                     mCompanyRegNo = SdlDB.SQLGetString(dbReader, 118);
                     mVATRegNo = SdlDB.SQLGetString(dbReader, 119);
-                    mConfirmationDepositPercentage = (dbReader.IsDBNull(120) ? (float)0 : dbReader.GetFloat(120));
+                    mConfirmationDepositPercentage = (dbReader.IsDBNull(120) ? 0 : dbReader.GetFloat(120));
                     mWebsite = SdlDB.SQLGetString(dbReader, 121);
                     mCompanyInvoiceName = SdlDB.SQLGetString(dbReader, 122);
                     mSourceChannelID = SdlDB.SQLGetId(dbReader, 123);

@@ -211,9 +211,9 @@ namespace LANREVO
                 lCmd.Parameters.Add("@DispSequence", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mDispSequence);
                 lCmd.Parameters.Add("@VenueID", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mVenueID);
                 lCmd.Parameters.Add("@ProductName", SqlDbType.VarChar).Value = SdlDB.setStringPar(mProductName, false);
-                lCmd.Parameters.Add("@ShowCRS", SqlDbType.Bit).Value = (object)mShowCRS;
-                lCmd.Parameters.Add("@ShowWebsite", SqlDbType.Bit).Value = (object)mShowWebsite;
-                lCmd.Parameters.Add("@ShowIntegrator", SqlDbType.Bit).Value = (object)mShowIntegrator;
+                lCmd.Parameters.Add("@ShowCRS", SqlDbType.Bit).Value = mShowCRS;
+                lCmd.Parameters.Add("@ShowWebsite", SqlDbType.Bit).Value = mShowWebsite;
+                lCmd.Parameters.Add("@ShowIntegrator", SqlDbType.Bit).Value = mShowIntegrator;
                 lCmd.Parameters.Add("@Description", SqlDbType.VarChar).Value = SdlDB.setStringPar(mDescription, false);
                 lCmd.Parameters.Add("@RoomID", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mRoomID);
 

@@ -142,7 +142,7 @@ namespace LANREVO
 
 		public enum Products
 		{
-			CancellationFee = (int)-2,
+			CancellationFee = -2,
 		}
 
 		public enum ExpenseTypes
@@ -211,7 +211,7 @@ namespace LANREVO
 		{
 			get
 			{
-				decimal taxTotal = mLevy1Total * (decimal)mTaxPerc / ((decimal)100 + (decimal)mTaxPerc);
+				decimal taxTotal = mLevy1Total * (decimal)mTaxPerc / (100 + (decimal)mTaxPerc);
 				return decimal.Round(taxTotal,2, MidpointRounding.AwayFromZero);
 			}
 		}
@@ -219,7 +219,7 @@ namespace LANREVO
 		{
 			get
 			{
-				decimal taxTotal = mLevy2Total * (decimal)mTaxPerc / ((decimal)100 + (decimal)mTaxPerc);
+				decimal taxTotal = mLevy2Total * (decimal)mTaxPerc / (100 + (decimal)mTaxPerc);
 				return decimal.Round(taxTotal,2, MidpointRounding.AwayFromZero);
 			}
 		}
@@ -227,7 +227,7 @@ namespace LANREVO
 		{
 			get
 			{
-				decimal taxTotal = (mLevy1Total + mLevy2Total) * (decimal)mTaxPerc / ((decimal)100 + (decimal)mTaxPerc);
+				decimal taxTotal = (mLevy1Total + mLevy2Total) * (decimal)mTaxPerc / (100 + (decimal)mTaxPerc);
 				return decimal.Round(taxTotal,2, MidpointRounding.AwayFromZero);
 			}
 		}
@@ -406,7 +406,7 @@ namespace LANREVO
 			get
 			{
 				if (mUnitPrice == 0)
-					mUnitPrice = mAmount / (decimal) mQuantity;
+					mUnitPrice = mAmount / mQuantity;
 
 				return mUnitPrice;
 			}
@@ -569,7 +569,7 @@ namespace LANREVO
 						mOriginal_Row_ReservationID = mRow_ReservationID;
 
 					if (mUnitPrice == 0)
-						mUnitPrice = mAmount / (decimal) mQuantity;
+						mUnitPrice = mAmount / mQuantity;
 
 					if (mTax == 0)
 						calcTax();
@@ -709,7 +709,7 @@ namespace LANREVO
 						pTransLoad[ndx].Original_Row_ReservationID = pTransLoad[ndx].Row_ReservationID;
 
 					if (pTransLoad[ndx].UnitPrice == 0)
-						pTransLoad[ndx].UnitPrice = pTransLoad[ndx].Amount / (decimal) pTransLoad[ndx].Quantity;
+						pTransLoad[ndx].UnitPrice = pTransLoad[ndx].Amount / pTransLoad[ndx].Quantity;
 
 					if (ndx < pTransLoad.Length)
 						pTransLoad[ndx] = pTransLoad[ndx];
@@ -818,7 +818,7 @@ namespace LANREVO
 				if (mQuantity <= 0)
 					mQuantity = 1;
 				
-				mUnitPrice = mAmount / (decimal)mQuantity;
+				mUnitPrice = mAmount / mQuantity;
 
 				calcTax();
 
@@ -1937,7 +1937,7 @@ namespace LANREVO
 
 		private void calcTax()
 		{
-			mTax = ((mAmount-LevyTotal) * (decimal)mTaxPerc/((decimal)100+(decimal)mTaxPerc));
+			mTax = ((mAmount-LevyTotal) * (decimal)mTaxPerc/(100+(decimal)mTaxPerc));
 		}
 
 		public static bool CancelTransactions(List<SdlTransaction> pTrans, string pReason, int pActiveUserID)
