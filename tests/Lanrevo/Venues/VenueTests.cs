@@ -1,4 +1,4 @@
-// Venues: SdlVenue (LANREVO.2.cs) and SdlVenues (Database/SdlVenues.cs).
+// Venues: SdlVenue and SdlVenues.
 using System;
 using System.Linq;
 using LANREVO;
