@@ -2992,17 +2992,8 @@ namespace melnolia.common.router.miura.api
 
         private bool ignoreTimeout() 
         {
-            bool ret = (waitingForAuthorisationThread != null && waitingForAuthorisationThread.ThreadState != ThreadState.Stopped
-                       && StopWaitingForAuthorisationThread == false);                         
-
-            if (!isAbort)
-            {
-                return ret;
-            }
-            else
-            {
-                return ret;
-            }
+            return (waitingForAuthorisationThread != null && waitingForAuthorisationThread.ThreadState != ThreadState.Stopped
+                       && StopWaitingForAuthorisationThread == false);
         }
 
         private static byte[] appendPacket(byte[] rspBuffer, byte[] packet)
