@@ -22,7 +22,7 @@ namespace LANREVO
         }
 
 
-        private static SdlChannel[] _mChannels;
+        private static SdlChannel[] sChannels;
 
         public static SdlChannel[] mChannels
         {
@@ -32,7 +32,7 @@ namespace LANREVO
             }
             set
             {
-                _mChannels = value;
+                sChannels = value;
             }
         }
 
