@@ -103,8 +103,8 @@ namespace melnolia.common.router.miura
 				// Handle 9A03, 9F2103 Date Time Response
 				if (text.IndexOf("9A03") >= 0 || text.IndexOf("9F2103") >= 0)
 				{
-					this.date = getTagInTemplate("9A", text);
-					this.time = getTagInTemplate("9F21", text);
+					this.date = MessageUtil.getTagInTemplate("9A", text);
+					this.time = MessageUtil.getTagInTemplate("9F21", text);
 					this.messageType = ResponseMessage.TYPE.SystemClock;
 
 					if (this.isDebug)
@@ -122,7 +122,7 @@ namespace melnolia.common.router.miura
 				// Handle DFA20800 Numeric Data Response
 				if (text.IndexOf(ResponseMessage.TAG_GET_NUMERIC) >= 0)
 				{
-					string numericHex = getTagInTemplate(ResponseMessage.TAG_GET_NUMERIC, text);
+					string numericHex = MessageUtil.getTagInTemplate(ResponseMessage.TAG_GET_NUMERIC, text);
 					if (numericHex == null)
 					{
 						return false;
@@ -140,8 +140,8 @@ namespace melnolia.common.router.miura
 					if (text.IndexOf(ResponseMessage.TAG_P2PE_DATA) >= 0)
 					{
 						this.dottedPAN = Encoding.UTF8.GetString(this.numericEntered, 0, this.numericEntered.Length);
-						this.securePAN = getTagInTemplate(ResponseMessage.TAG_P2PE_DATA, text);
-						this.keySerialNumber = getTagInTemplate(ResponseMessage.TAG_P2PE_KSN, text);
+						this.securePAN = MessageUtil.getTagInTemplate(ResponseMessage.TAG_P2PE_DATA, text);
+						this.keySerialNumber = MessageUtil.getTagInTemplate(ResponseMessage.TAG_P2PE_KSN, text);
 
 						if (this.isDebug)
 						{
@@ -162,8 +162,8 @@ namespace melnolia.common.router.miura
 				// Handle DFA209 to get battery status and battery level.
 				if (text.IndexOf(ResponseMessage.TAG_BATTERY_DFA209) >= 0)
 				{
-					this.batteryStatus = getTagInTemplate(ResponseMessage.TAG_BATTERY_DFA209, text);
-					this.batteryLevel = getTagInTemplate(ResponseMessage.TAG_BATTERY_DFA20A, text);
+					this.batteryStatus = MessageUtil.getTagInTemplate(ResponseMessage.TAG_BATTERY_DFA209, text);
+					this.batteryLevel = MessageUtil.getTagInTemplate(ResponseMessage.TAG_BATTERY_DFA20A, text);
 
 					this.messageType = ResponseMessage.TYPE.BatteryStatus;
 
@@ -182,7 +182,7 @@ namespace melnolia.common.router.miura
 				// Handle DFAE01 P2PE Status Response
 				if (text.IndexOf(ResponseMessage.TAG_P2PE_STATUS) >= 0)
 				{
-					this.p2peStatus = getTagInTemplate(ResponseMessage.TAG_P2PE_STATUS, text);
+					this.p2peStatus = MessageUtil.getTagInTemplate(ResponseMessage.TAG_P2PE_STATUS, text);
 
 					this.messageType = ResponseMessage.TYPE.P2PEStatus;
 
@@ -197,8 +197,8 @@ namespace melnolia.common.router.miura
 				// Handle DFAE04 to get encrypted PIN.
 				if (text.IndexOf(ResponseMessage.TAG_PIN) >= 0)
 				{
-					this.encryptedPIN = getTagInTemplate(ResponseMessage.TAG_PIN, text);
-					this.keySerialNumber = getTagInTemplate(ResponseMessage.TAG_KSN, text);
+					this.encryptedPIN = MessageUtil.getTagInTemplate(ResponseMessage.TAG_PIN, text);
+					this.keySerialNumber = MessageUtil.getTagInTemplate(ResponseMessage.TAG_KSN, text);
 
 					this.messageType = ResponseMessage.TYPE.OnlinePIN;
 
@@ -542,8 +542,8 @@ namespace melnolia.common.router.miura
 			else if (this.message[0] == ResponseMessage.TEMPLATE_EE)
 			{
 				string text = MessageUtil.toHex(this.message);
-				this.p2peData = getTagInTemplate(ResponseMessage.TAG_P2PE_DATA, text);
-				this.keySerialNumber = getTagInTemplate(ResponseMessage.TAG_P2PE_KSN, text);
+				this.p2peData = MessageUtil.getTagInTemplate(ResponseMessage.TAG_P2PE_DATA, text);
+				this.keySerialNumber = MessageUtil.getTagInTemplate(ResponseMessage.TAG_P2PE_KSN, text);
 				this.messageType = ResponseMessage.TYPE.GetEncryptedData;
 
 
@@ -636,53 +636,6 @@ namespace melnolia.common.router.miura
 			}
 
 			return true;
-		}
-
-		private string getTagInTemplate(string tag, string template)
-		{
-			int position = 0;
-			while (position + 2 <= template.Length)
-			{
-				int tagPosition = position;
-				int firstByte = Convert.ToInt32(template.Substring(position, 2), 16);
-				position += 2;
-				if ((firstByte & 0x1F) == 0x1F)
-				{
-					while (position + 2 <= template.Length && (Convert.ToInt32(template.Substring(position, 2), 16) & 0x80) != 0)
-					{
-						position += 2;
-					}
-					position += 2;
-				}
-				int dataLengthPosition = position;
-				if (dataLengthPosition + 2 > template.Length)
-				{
-					return null;
-				}
-				String dataLength = template.Substring(dataLengthPosition, 2); // Length of data in next 2 characters
-				int dataValuePosition = dataLengthPosition + 2;
-				int dataValueLength = Convert.ToInt32(dataLength, 16) * 2;
-				if (dataLength == "81" || dataLength == "82")
-				{
-					int lengthDigits = (dataLength == "81") ? 2 : 4;    // Long form: the length is in the next one or two bytes
-					if (dataValuePosition + lengthDigits > template.Length)
-					{
-						return null;
-					}
-					dataValueLength = Convert.ToInt32(template.Substring(dataValuePosition, lengthDigits), 16) * 2;
-					dataValuePosition += lengthDigits;
-				}
-				if (dataValueLength > template.Length - dataValuePosition)
-				{
-					return null;
-				}
-				if (dataLengthPosition - tagPosition == tag.Length && template.Substring(tagPosition, tag.Length) == tag)
-				{
-					return template.Substring(dataValuePosition, dataValueLength);
-				}
-				position = (firstByte & 0x20) != 0 ? dataValuePosition : dataValuePosition + dataValueLength;
-			}
-			return null;
 		}
 
 		private static bool fitsIn(byte[] buffer, int offset, int length)

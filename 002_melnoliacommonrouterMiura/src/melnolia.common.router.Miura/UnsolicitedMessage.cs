@@ -102,12 +102,12 @@ namespace melnolia.common.router.miura
 
 				string text = MessageUtil.toHex(this.templateE1);
 
-				this.track2Data = getTagInTemplate(UnsolicitedMessage.TAG_5F22, text);
-				this.encryptedTrack2 = getTagInTemplate(UnsolicitedMessage.TAG_DFAE02, text);
-				this.keySerialNumber = getTagInTemplate(UnsolicitedMessage.TAG_DFAE03, text);
-				this.dottedTrack2 = getTagInTemplate(UnsolicitedMessage.TAG_DFAE22, text);
-				this.keyPressed = getTagInTemplate(UnsolicitedMessage.TAG_DFA205, text);
-				this.batteryLevel = getTagInTemplate(UnsolicitedMessage.TAG_DFA209, text);
+				this.track2Data = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_5F22, text);
+				this.encryptedTrack2 = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_DFAE02, text);
+				this.keySerialNumber = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_DFAE03, text);
+				this.dottedTrack2 = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_DFAE22, text);
+				this.keyPressed = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_DFA205, text);
+				this.batteryLevel = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_DFA209, text);
 
 				if (this.isDebug)
 				{
@@ -136,8 +136,8 @@ namespace melnolia.common.router.miura
 				Array.Copy(this.message, 2, this.templateE6, 0, length);
 
 				string text = MessageUtil.toHex(this.templateE6);
-				this.deviceStatusValue = getTagInTemplate(UnsolicitedMessage.TAG_C3, text);
-				byte[] deviceStatusValueBytes = MessageUtil.parseHexString(getTagInTemplate(UnsolicitedMessage.TAG_C4, text));
+				this.deviceStatusValue = MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_C3, text);
+				byte[] deviceStatusValueBytes = MessageUtil.parseHexString(MessageUtil.getTagInTemplate(UnsolicitedMessage.TAG_C4, text));
 				this.deviceStatusText = Encoding.UTF8.GetString(deviceStatusValueBytes, 0, deviceStatusValueBytes.Length);
 
 				if (this.isDebug)
@@ -154,43 +154,6 @@ namespace melnolia.common.router.miura
 			}
 
 			return true;
-		}
-
-		private string getTagInTemplate(string tag, string template)
-		{
-			int position = 0;
-			while (position + 2 <= template.Length)
-			{
-				int tagPosition = position;
-				int firstByte = Convert.ToInt32(template.Substring(position, 2), 16);
-				position += 2;
-				if ((firstByte & 0x1F) == 0x1F)
-				{
-					while (position + 2 <= template.Length && (Convert.ToInt32(template.Substring(position, 2), 16) & 0x80) != 0)
-					{
-						position += 2;
-					}
-					position += 2;
-				}
-				int dataLengthPosition = position;
-				if (dataLengthPosition + 2 > template.Length)
-				{
-					return null;
-				}
-				String dataLength = template.Substring(dataLengthPosition, 2); // Length of data in next 2 characters
-				int dataValuePosition = dataLengthPosition + 2;
-				int dataValueLength = Convert.ToInt32(dataLength, 16) * 2;
-				if (dataValueLength > template.Length - dataValuePosition)
-				{
-					return null;
-				}
-				if (dataLengthPosition - tagPosition == tag.Length && template.Substring(tagPosition, tag.Length) == tag)
-				{
-					return template.Substring(dataValuePosition, dataValueLength);
-				}
-				position = (firstByte & 0x20) != 0 ? dataValuePosition : dataValuePosition + dataValueLength;
-			}
-			return null;
 		}
 
 		private static bool fitsIn(byte[] buffer, int offset, int length)

@@ -137,6 +137,54 @@ namespace melnolia.common.router.miura.util
       return pan.Substring(0, 4) + replicate('*', pan.Length - 8) + pan.Substring(pan.Length - 4);
     }
 
+    // The tag's value in the hex text of BER-TLV data: the tags are walked (into constructed ones), so digits inside a value are not taken for a tag
+    public static string getTagInTemplate(string tag, string template)
+    {
+      int position = 0;
+      while (position + 2 <= template.Length)
+      {
+        int tagPosition = position;
+        int firstByte = Convert.ToInt32(template.Substring(position, 2), 16);
+        position += 2;
+        if ((firstByte & 0x1F) == 0x1F)
+        {
+          while (position + 2 <= template.Length && (Convert.ToInt32(template.Substring(position, 2), 16) & 0x80) != 0)
+          {
+            position += 2;
+          }
+          position += 2;
+        }
+        int dataLengthPosition = position;
+        if (dataLengthPosition + 2 > template.Length)
+        {
+          return null;
+        }
+        String dataLength = template.Substring(dataLengthPosition, 2); // Length of data in next 2 characters
+        int dataValuePosition = dataLengthPosition + 2;
+        int dataValueLength = Convert.ToInt32(dataLength, 16) * 2;
+        if (dataLength == "81" || dataLength == "82")
+        {
+          int lengthDigits = (dataLength == "81") ? 2 : 4;    // Long form: the length is in the next one or two bytes
+          if (dataValuePosition + lengthDigits > template.Length)
+          {
+            return null;
+          }
+          dataValueLength = Convert.ToInt32(template.Substring(dataValuePosition, lengthDigits), 16) * 2;
+          dataValuePosition += lengthDigits;
+        }
+        if (dataValueLength > template.Length - dataValuePosition)
+        {
+          return null;
+        }
+        if (dataLengthPosition - tagPosition == tag.Length && template.Substring(tagPosition, tag.Length) == tag)
+        {
+          return template.Substring(dataValuePosition, dataValueLength);
+        }
+        position = (firstByte & 0x20) != 0 ? dataValuePosition : dataValuePosition + dataValueLength;
+      }
+      return null;
+    }
+
     public static String replicate(char c, int count)
     {
       return "".PadRight(count, c);
