@@ -5,7 +5,7 @@ set -e
 HERE="$(cd "$(dirname "$0")" && pwd)"
 ROOT="$(cd "$HERE/.." && pwd)"
 
-# The role and password are the ones SdlDB.getConnString and SdlDB.SHDConnection give.
+# The role and password are the ones 004_lanrevo/SemperCRS.config gives (DBUSER, DBPASSWORD).
 DBUSER=sa
 DBPASS='<password>'
 

@@ -78,11 +78,11 @@ namespace LANREVO
         //the service fee which is charged for VCS transactions
         private static float mVCSLordaliaPercentage = 2.25F;
         private static float mSAVATPercentage = 14F;
-        static SqlConnection mSHDConnection = new SqlConnection("Data Source=db.booking.example\\sqlinst,1600;Initial Catalog=LordaliaWebHD;User ID=sa;Password=<password>");
+        static SqlConnection mSHDConnection = new SqlConnection("Data Source=db.booking.example\\sqlinst,1600;Initial Catalog=LordaliaWebHD;User ID=" + getSetting("DBUSER") + ";Password=" + getSetting("DBPASSWORD"));
 
         // password and username for Lordalia's SMS Agent
-        private static String mSMSPassword = "<sms-password>";
-        private static String mSMSUserName = "sms.user@booking.example";
+        private static String mSMSPassword = getSetting("SMSPASSWORD");
+        private static String mSMSUserName = getSetting("SMSUSERNAME");
 
         //this is the ID of the lordalia user "root"
         public static int LordaliaUserID { get { return 1; } }
@@ -159,6 +159,25 @@ namespace LANREVO
             }
         }
 
+        private static string ConfigPath
+        {
+            get
+            {
+                return Path.Combine(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetAssembly(
+                        typeof(SdlDB)).CodeBase).LocalPath), "SemperCRS.config").Replace(@"file:\", "");
+            }
+        }
+
+        // a line NAME=value of SemperCRS.config (the database login, the SMS agent's), "" without one
+        private static string getSetting(string pName)
+        {
+            if (File.Exists(ConfigPath))
+                foreach (string tLine in File.ReadAllLines(ConfigPath))
+                    if (tLine.StartsWith(pName + "="))
+                        return tLine.Substring(pName.Length + 1);
+            return "";
+        }
+
         public static SqlConnection newConnection()
         {
             return new SqlConnection(getConnString());
@@ -180,10 +199,7 @@ namespace LANREVO
             String pDBName = "";
             String tLine = "";
 
-            string pConfigPath = Path.Combine(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetAssembly(
-                        typeof(SdlDB)).CodeBase).LocalPath), "SemperCRS.config");
-
-            pConfigPath = pConfigPath.Replace(@"file:\", "");
+            string pConfigPath = ConfigPath;
 
             try
             {
@@ -214,7 +230,7 @@ namespace LANREVO
                     }
                 }
 
-                pConnStr = "Data Source=" + pServer + ";Initial Catalog=" + pDBName + ";User ID=sa;Password=<password>;";
+                pConnStr = "Data Source=" + pServer + ";Initial Catalog=" + pDBName + ";User ID=" + getSetting("DBUSER") + ";Password=" + getSetting("DBPASSWORD") + ";";
 
             }
             catch (Exception ex)
