@@ -1840,7 +1840,10 @@ namespace LANREVO
 						// Create admin user
 						tmpAdminUser = new SdlUser();
 
-						tmpAdminUser.Password = "LO" + mVenueID;
+						// its password is random, read back through SdlUsers.getUserFromVenue
+						byte[] tmpSecret = new byte[9];
+						new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(tmpSecret);
+						tmpAdminUser.Password = Convert.ToBase64String(tmpSecret);
 						tmpAdminUser.Firstname = "LO" + mVenueID;
 						tmpAdminUser.Lastname = mName;
 						tmpAdminUser.VenueID = mVenueID;

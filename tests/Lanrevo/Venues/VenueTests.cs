@@ -31,6 +31,10 @@ namespace Tests.Lanrevo.Venues
             Assert.Equal(v.Name, SdlVenue.GetVenueName(v.VenueID));
             Assert.Equal("Diet", SdlVenues.getVenue(v.VenueID).ReservationText1);
             Assert.Equal("SM" + v.VenueID, SdlVenues.getSiteMinderHotelCode(v.VenueID));
+            // the venue's admin user LO<id>, made on its first save, has a password that its name does not give
+            SdlUser admin = SdlUsers.getUserFromVenue(v.VenueID);
+            Assert.True(SdlUsers.Exist("LO" + v.VenueID, admin.Password, v.VenueID));
+            Assert.False(SdlUsers.Exist("LO" + v.VenueID, "LO" + v.VenueID, v.VenueID));
         }
 
         // Stored procedure DeleteVenue removes the venue with its rooms and room types.
