@@ -579,7 +579,8 @@ namespace LANREVO
                 lSqlCommand.Parameters.Add("@CCardType", SqlDbType.VarChar).Value = SdlDB.setStringPar(mCCardType, true);
                 lSqlCommand.Parameters.Add("@CCardNumber", SqlDbType.VarChar).Value = SdlDB.setStringPar(mCCardNumber, true);
                 lSqlCommand.Parameters.Add("@CCardHolderName", SqlDbType.VarChar).Value = SdlDB.setStringPar(mCCardHolderName, true);
-                lSqlCommand.Parameters.Add("@CCardCVVCode", SqlDbType.VarChar).Value = SdlDB.setStringPar(mCCardCVVCode, true);
+                // the card's security code (CVV) is not stored
+                lSqlCommand.Parameters.Add("@CCardCVVCode", SqlDbType.VarChar).Value = DBNull.Value;
                 lSqlCommand.Parameters.Add("@CCardExpMonth", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mCCardExpMonth); 
                 lSqlCommand.Parameters.Add("@CCardExpYear", SqlDbType.Int).Value = SdlDB.SQLSetIdParm(mCCardExpYear);
                 lSqlCommand.Parameters.Add("@IsBlackListed", SqlDbType.Bit).Value = mIsBlackListed;

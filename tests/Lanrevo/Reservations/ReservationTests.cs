@@ -117,7 +117,8 @@ namespace Tests.Lanrevo.Reservations
             SdlReservation r = new SdlReservation { VenueID = mVenue, ChannelID = mChannel, ProductID = pRooms[0].ProductID,
                 DateArrival = Arrive, DateDeparture = Arrive.AddDays(3), Adults = 2, Child1 = 1, Remarks = "Late " + mTag,
                 BookedByName = "Agent", PricePerDaySingle = 450.5m, CommissionPerc = 5f };
-            r.addContact(new SdlContact { VenueID = mVenue, FirstName = "Ann", LastName = "Main" + mTag, Email = "ann@example.com" });
+            r.addContact(new SdlContact { VenueID = mVenue, FirstName = "Ann", LastName = "Main" + mTag, Email = "ann@example.com",
+                CCardNumber = "4000123456789010", CCardCVVCode = "123" });
             r.addContact(new SdlContact { VenueID = mVenue, FirstName = "Bob", LastName = "Second" + mTag });
             r.addRateDetails(Arrive, 450.5m);
             Assert.True(r.save());
@@ -128,6 +129,7 @@ namespace Tests.Lanrevo.Reservations
             Assert.Equal(new[] { "Ann", "Bob" }, b.Contacts.Select(c => c.FirstName).OrderBy(n => n));
             Assert.Equal("Main" + mTag, b.GetMainContact().LastName);
             Assert.Equal("ann@example.com", b.GetMainContact().Email);
+            Assert.Equal(new[] { "4000123456789010", "" }, new[] { b.GetMainContact().CCardNumber, b.GetMainContact().CCardCVVCode });   // no security code stored
             Assert.Equal(450.5m, ((rateInfo)b.RateDetails[0]).AmountAfterTax);
 
             b.Remarks = "Early";
