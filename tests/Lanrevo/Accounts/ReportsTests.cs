@@ -86,13 +86,19 @@ namespace Tests.Lanrevo.Accounts
             int otherVenue = Data.Venue();
             Assert.True(new SdlVenueChannel { VenueID = otherVenue, ChannelID = channel.ChannelID, IntegratorID = 1 }.save());
             Data.Res(otherVenue, channel.ChannelID, DateTime.Today.AddDays(3), 1, 700m);
+            // a second channel of the venue's takes its commission on its own reservations only: none
+            SdlChannel second = new SdlChannel { Name = "Channel " + Data.Tag(), LordaliaCommPerc = 10f };
+            Assert.True(second.save(SdlDB.newConnection()));
+            Assert.True(new SdlVenueChannel { VenueID = venue, ChannelID = second.ChannelID, IntegratorID = 1 }.save());
 
             // the venue's own reservations, made up to the end of the last day
             Report.ReserDetails d = Report.GetReservationDetailsForInvoiceDetailedReport(venue, DateTime.Today, DateTime.Today, false)
                 .Cast<Report.ReserDetails>().Single();
             Assert.Equal(new object[] { res.Row_ReservationID, 1200m, channel.Name, (short)5 }, new object[] { d.Row_ReservationID, d.AccomTotal, d.ChannelName, d.Perc });
-            Report.ReserSummaryDetails s = Report.GetReservationDetailsForInvoiceReport(false).Cast<Report.ReserSummaryDetails>().Single(x => x.VenueID == venue);
-            Assert.Equal(new[] { 1200m, 60m, 1200m, 60m }, new[] { s.AccomTotalOneMonth, s.AmountOneMonth, s.AccomTotalYear, s.AmountYear });
+            Report.ReserSummaryDetails[] s = Report.GetReservationDetailsForInvoiceReport(false).Cast<Report.ReserSummaryDetails>()
+                .Where(x => x.VenueID == venue).OrderByDescending(x => x.AmountYear).ToArray();
+            Assert.Equal(new[] { 1200m, 60m, 1200m, 60m, 0m, 0m }, new[] { s[0].AccomTotalOneMonth, s[0].AmountOneMonth, s[0].AccomTotalYear, s[0].AmountYear,
+                s[1].AccomTotalYear, s[1].AmountYear });
         }
     }
 }
