@@ -78,7 +78,9 @@ namespace LANREVO
         //the service fee which is charged for VCS transactions
         private static float mVCSLordaliaPercentage = 2.25F;
         private static float mSAVATPercentage = 14F;
-        static SqlConnection mSHDConnection = new SqlConnection("Data Source=db.booking.example\\sqlinst,1600;Initial Catalog=LordaliaWebHD;User ID=" + getSetting("DBUSER") + ";Password=" + getSetting("DBPASSWORD"));
+        // the database login, from SemperCRS.config
+        private static String mDBLogin = "User ID=" + getSetting("DBUSER") + ";Password=" + getSetting("DBPASSWORD") + ";";
+        static SqlConnection mSHDConnection = new SqlConnection("Data Source=db.booking.example\\sqlinst,1600;Initial Catalog=LordaliaWebHD;" + mDBLogin);
 
         // password and username for Lordalia's SMS Agent
         private static String mSMSPassword = getSetting("SMSPASSWORD");
@@ -230,7 +232,7 @@ namespace LANREVO
                     }
                 }
 
-                pConnStr = "Data Source=" + pServer + ";Initial Catalog=" + pDBName + ";User ID=" + getSetting("DBUSER") + ";Password=" + getSetting("DBPASSWORD") + ";";
+                pConnStr = "Data Source=" + pServer + ";Initial Catalog=" + pDBName + ";" + mDBLogin;
 
             }
             catch (Exception ex)
